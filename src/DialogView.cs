@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Crosstales.BWF.Manager;
 using DG.Tweening;
 using TMPro;
 using Unity.VisualScripting;

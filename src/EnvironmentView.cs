@@ -7,7 +7,6 @@ using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using DG.Tweening;
 using System.Linq;
-using MyBox;
 
 /// <summary>
 /// Hosts one loaded location backdrop at a time, pans it inside a fixed frame, and plays the

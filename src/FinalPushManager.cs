@@ -5,7 +5,6 @@ using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.UI;
 using TMPro;
-using MyBox;
 
 //this class holds a reference to the various props, like the game and the canvas, in the minigame scene AND main scene.
 // initializes them all

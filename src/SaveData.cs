@@ -4,7 +4,7 @@ using System.IO;
 using System.Collections.Generic;
 using Ink.Runtime;
 using TMPro;
-using DefaultNamespace;
+using GameStateData = GameManager.GameState;
 using System.Globalization;
 using Newtonsoft.Json.Linq;
 
@@ -13,10 +13,10 @@ public class SaveData
 {
 	public string SaveTime;
 	public string StoryState;
-	public string StageStage;
+	public StageManager.State StageStage;
 	public GameStateData GameState;
 	public string AudioState;
-	public string DialogState;
+	public DialogView.DialogState DialogState;
 }
 
 [Serializable]

@@ -169,7 +169,7 @@ public class StoryManager : MonoBehaviour
         }
     }
 
-    public void DelayedContinue(float delay)
+    public void DelayedContinue(float delay = 0.5f)
     {
         EventManager.TriggerEvent("PauseStoryProgression", new() { { "pauseStoryProgression", true } });
         // The snapshot lets the continuation be dropped if game state changed during the delay.

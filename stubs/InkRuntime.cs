@@ -1,0 +1,348 @@
+// Stands in for inkle's ink runtime (Ink.Runtime). It does not read compiled ink: it is a plain
+// interpreter of the small JSON story format of DESIGN.md section 2 ("Story format of the ink
+// stand-in"), with only the members the game's scripts call.
+//
+// { "variables": { "NAME": value, ... },            value: string, bool, number or {"list": [...]}
+//   "knots": { "Knot": [ item, ... ], ... } }        the story starts at the first knot
+// item: "text #tag #tag"                              one line; {NAME} prints a variable
+//       { "set": { "NAME": value } }                  assigns, fires observers ("$0": function argument)
+//       { "choices": [ { "text": "...", "divert": "Knot" } ] }   stops the flow and offers choices
+//       { "divert": "Knot", "when": "True" }          jumps (with "when", only if the knot's argument matches)
+// The flow ends where a knot runs out.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
+
+namespace Ink.Runtime
+{
+    public class Story
+    {
+        public delegate void VariableObserver(string variableName, object newValue);
+
+        private readonly JObject _knots;
+        private readonly JObject _initialVariables;
+        private readonly Dictionary<string, VariableObserver> _observers = new Dictionary<string, VariableObserver>();
+
+        // The flow's position: the item about to run, and the argument the knot was entered with.
+        internal string knot;
+        internal int index;
+        internal string argument;
+        internal readonly Dictionary<string, object> variables = new Dictionary<string, object>();
+
+        public VariablesState variablesState { get; }
+        public StoryState state { get; }
+        public string currentText { get; internal set; }
+        public List<string> currentTags { get; internal set; }
+        public List<Choice> currentChoices { get; private set; }
+
+        public Story(string json)
+        {
+            JObject root = JObject.Parse(json);
+            _knots = (JObject)root["knots"];
+            _initialVariables = (JObject)root["variables"] ?? new JObject();
+            variablesState = new VariablesState(this);
+            state = new StoryState(this);
+            ResetState();
+        }
+
+        // The settled flow always stands on a line, on choices or at the end of a knot.
+        public bool canContinue
+        {
+            get { return Current() != null && Current().Type == JTokenType.String; }
+        }
+
+        public void ResetState()
+        {
+            variables.Clear();
+            foreach (var variable in _initialVariables.Properties())
+            {
+                variables[variable.Name] = ToValue(variable.Value);
+            }
+            currentText = "";
+            currentTags = new List<string>();
+            Go(_knots.Properties().First().Name, null);
+            Settle();
+        }
+
+        public string Continue()
+        {
+            if (!canContinue)
+            {
+                throw new InvalidOperationException("The story cannot continue");
+            }
+            string[] parts = (" " + (string)Current()).Split(" #");
+            index++;
+            currentText = Substitute(parts[0].Trim());
+            currentTags = parts.Skip(1).Select(tag => tag.Trim()).Where(tag => tag.Length > 0).ToList();
+            Settle();
+            return currentText;
+        }
+
+        public void ChooseChoiceIndex(int choiceIdx)
+        {
+            Go(currentChoices[choiceIdx].divert, null);
+            Settle();
+        }
+
+        public void ChoosePathString(string path, bool resetCallstack = true, params object[] arguments)
+        {
+            string arg = arguments != null && arguments.Length > 0
+                ? Convert.ToString(arguments[0], CultureInfo.InvariantCulture)
+                : null;
+            Go(path, arg);
+            Settle();
+        }
+
+        // Runs the knot's sets only, "$0" standing for the first argument; the flow does not move.
+        public object EvaluateFunction(string functionName, params object[] arguments)
+        {
+            foreach (JToken item in Knot(functionName))
+            {
+                if (item is JObject obj && obj["set"] != null)
+                {
+                    Assign((JObject)obj["set"], arguments);
+                }
+            }
+            return null;
+        }
+
+        public void ObserveVariable(string variableName, VariableObserver observer)
+        {
+            _observers.TryGetValue(variableName, out VariableObserver existing);
+            _observers[variableName] = existing + observer;
+        }
+
+        public void RemoveVariableObserver(VariableObserver observer, string specificVariableName)
+        {
+            if (_observers.TryGetValue(specificVariableName, out VariableObserver existing))
+            {
+                _observers[specificVariableName] = existing - observer;
+            }
+        }
+
+        internal void SetVariable(string variableName, object value)
+        {
+            variables[variableName] = value;
+            if (_observers.TryGetValue(variableName, out VariableObserver observer) && observer != null)
+            {
+                observer(variableName, value);
+            }
+        }
+
+        private JArray Knot(string name)
+        {
+            if (!(_knots[name] is JArray items))
+            {
+                throw new ArgumentException("The story has no knot named " + name);
+            }
+            return items;
+        }
+
+        private JToken Current()
+        {
+            JArray items = Knot(knot);
+            return index < items.Count ? items[index] : null;
+        }
+
+        private void Go(string knotName, string knotArgument)
+        {
+            Knot(knotName);
+            knot = knotName;
+            index = 0;
+            argument = knotArgument;
+        }
+
+        // Runs sets and diverts up to the next line, choices or the end of the knot, and offers
+        // the choices found there.
+        internal void Settle()
+        {
+            currentChoices = new List<Choice>();
+            while (Current() is JObject item)
+            {
+                if (item["choices"] != null)
+                {
+                    foreach (JObject choice in (JArray)item["choices"])
+                    {
+                        currentChoices.Add(new Choice(Substitute((string)choice["text"]), currentChoices.Count,
+                            (string)choice["divert"]));
+                    }
+                    return;
+                }
+                if (item["set"] != null)
+                {
+                    index++;
+                    Assign((JObject)item["set"], null);
+                }
+                else if (item["divert"] != null)
+                {
+                    if (item["when"] == null || item["when"].ToString() == argument)
+                    {
+                        Go((string)item["divert"], null);
+                    }
+                    else
+                    {
+                        index++;
+                    }
+                }
+                else
+                {
+                    throw new FormatException("Unknown story item in knot " + knot + ": " + item.ToString());
+                }
+            }
+        }
+
+        private void Assign(JObject set, object[] arguments)
+        {
+            foreach (var variable in set.Properties())
+            {
+                bool isArgument = arguments != null && variable.Value.Type == JTokenType.String && (string)variable.Value == "$0";
+                SetVariable(variable.Name, isArgument ? arguments[0] : ToValue(variable.Value));
+            }
+        }
+
+        internal static object ToValue(JToken token)
+        {
+            switch (token.Type)
+            {
+                case JTokenType.Boolean: return (bool)token;
+                case JTokenType.Integer: return (int)token;
+                case JTokenType.Float: return (float)token;
+                case JTokenType.String: return (string)token;
+                case JTokenType.Object: return new InkList(((JArray)token["list"]).Select(name => (string)name));
+                default: return null;
+            }
+        }
+
+        internal static JToken ToToken(object value)
+        {
+            if (value is InkList list)
+            {
+                return new JObject { { "list", new JArray(list.Keys.Select(key => key.itemName)) } };
+            }
+            return value == null ? JValue.CreateNull() : JToken.FromObject(value);
+        }
+
+        // "{NAME}" prints the variable's value; an unknown name stays as written.
+        private string Substitute(string text)
+        {
+            return Regex.Replace(text, @"\{(\w+)\}", m => variables.TryGetValue(m.Groups[1].Value, out object value)
+                ? Convert.ToString(value, CultureInfo.InvariantCulture)
+                : m.Value);
+        }
+    }
+
+    public class Choice
+    {
+        public string text { get; }
+        public int index { get; }
+        internal readonly string divert;
+
+        internal Choice(string text, int index, string divert)
+        {
+            this.text = text;
+            this.index = index;
+            this.divert = divert;
+        }
+    }
+
+    public class VariablesState
+    {
+        private readonly Story _story;
+
+        internal VariablesState(Story story)
+        {
+            _story = story;
+        }
+
+        public object this[string variableName]
+        {
+            get { return _story.variables.TryGetValue(variableName, out object value) ? value : null; }
+            set { _story.SetVariable(variableName, value); }
+        }
+    }
+
+    // A saved game: knot, position, argument, variables, and the line last shown with its tags.
+    // The choices come back from the position, which stands on them. Loading fires no observers.
+    public class StoryState
+    {
+        private readonly Story _story;
+
+        internal StoryState(Story story)
+        {
+            _story = story;
+        }
+
+        public string ToJson()
+        {
+            var variables = new JObject();
+            foreach (var variable in _story.variables)
+            {
+                variables[variable.Key] = Story.ToToken(variable.Value);
+            }
+            return new JObject
+            {
+                { "knot", _story.knot },
+                { "index", _story.index },
+                { "argument", _story.argument },
+                { "variables", variables },
+                { "text", _story.currentText },
+                { "tags", new JArray(_story.currentTags) }
+            }.ToString(Newtonsoft.Json.Formatting.None);
+        }
+
+        public void LoadJson(string json)
+        {
+            JObject saved = JObject.Parse(json);
+            _story.knot = (string)saved["knot"];
+            _story.index = (int)saved["index"];
+            _story.argument = (string)saved["argument"];
+            foreach (var variable in ((JObject)saved["variables"]).Properties())
+            {
+                _story.variables[variable.Name] = Story.ToValue(variable.Value);
+            }
+            _story.currentText = (string)saved["text"];
+            _story.currentTags = saved["tags"].Select(tag => (string)tag).ToList();
+            _story.Settle();
+        }
+    }
+
+    public struct InkListItem
+    {
+        public string itemName { get; }
+
+        public InkListItem(string itemName)
+        {
+            this.itemName = itemName;
+        }
+
+        public override string ToString()
+        {
+            return itemName;
+        }
+    }
+
+    // An ink list: its items are the keys (each with its itemName), valued 1, 2, ... in order.
+    public class InkList : Dictionary<InkListItem, int>
+    {
+        internal InkList(IEnumerable<string> itemNames)
+        {
+            foreach (string name in itemNames)
+            {
+                Add(new InkListItem(name), Count + 1);
+            }
+        }
+
+        public bool ContainsItemNamed(string itemName)
+        {
+            return Keys.Any(key => key.itemName == itemName);
+        }
+
+        public override string ToString()
+        {
+            return string.Join(", ", Keys.Select(key => key.itemName));
+        }
+    }
+}
