@@ -27,7 +27,8 @@ public class RunnerLevelsDB : ScriptableObject
             int newID = 0;
             foreach (RunnerLevelData level in levels)
             {
-                newID = Mathf.Max(newID, level.databaseID + 1);
+                if (level.databaseID >= newID)
+                    newID = level.databaseID + 1;
             }
             levelData.databaseID = newID;
         }

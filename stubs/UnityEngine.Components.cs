@@ -163,8 +163,6 @@ namespace UnityEngine
         public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
         public void SetFloat(string name, float value) => parameters[name] = value;
         public float GetFloat(string name) => parameters.TryGetValue(name, out var v) && v is float f ? f : 0f;
-        public void SetInteger(string name, int value) => parameters[name] = value;
-        public int GetInteger(string name) => parameters.TryGetValue(name, out var v) && v is int i ? i : 0;
     }
 
     public class Camera : Behaviour
@@ -267,8 +265,6 @@ namespace UnityEngine.U2D
             this.name = name;
             foreach (var n in spriteNames) m_Sprites.Add(new Sprite(n));
         }
-
-        public int spriteCount => m_Sprites.Count;
 
         /// <summary>The sprite of that name, or null when the atlas lacks it.</summary>
         public Sprite GetSprite(string name) => m_Sprites.FirstOrDefault(s => s.name == name);

@@ -110,8 +110,6 @@ namespace UnityEngine
             }
         }
 
-        public SceneManagement.Scene scene => new SceneManagement.Scene(m_IsAsset ? "" : EngineHost.activeSceneName);
-
         public void SetActive(bool value)
         {
             if (m_ActiveSelf == value) return;
@@ -222,14 +220,12 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
-        public void SendMessage(string methodName) => m_GameObject.SendMessage(methodName);
     }
 
     public class Behaviour : Component
@@ -285,15 +281,7 @@ namespace UnityEngine
             if (routine != null && routine.owner == this) routine.Stop();
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var c in EngineHost.coroutines)
-                if (c.owner == this && c.stack.Count > 0 && c.root == routine) c.Stop();
-        }
-
         public void StopAllCoroutines() => EngineHost.StopCoroutines(this);
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class Transform : Component, IEnumerable
@@ -328,7 +316,6 @@ namespace UnityEngine
             set => SetParent(value, true);
         }
 
-        public Transform root => m_Parent == null ? this : m_Parent.root;
         public int childCount => m_Children.Count;
 
         public Transform GetChild(int index) => m_Children[index];
@@ -413,7 +400,6 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         [SerializeField] internal Vector2 m_SizeDelta = new Vector2(100, 100);
-        [SerializeField] internal Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
 
         /// <summary>Anchors sit at the parent's centre: anchoredPosition is localPosition's x and y.</summary>
         public Vector2 anchoredPosition
@@ -428,21 +414,8 @@ namespace UnityEngine
             set => m_SizeDelta = value;
         }
 
-        public Vector2 pivot
-        {
-            get => m_Pivot;
-            set => m_Pivot = value;
-        }
-
-        public Rect rect => new Rect(-m_Pivot.x * m_SizeDelta.x, -m_Pivot.y * m_SizeDelta.y, m_SizeDelta.x, m_SizeDelta.y);
-
-        public void SetSizeWithCurrentAnchors(RectTransform.Axis axis, float size)
-        {
-            if (axis == Axis.Horizontal) m_SizeDelta.x = size;
-            else m_SizeDelta.y = size;
-        }
-
-        public enum Axis { Horizontal, Vertical }
+        /// <summary>Sized by sizeDelta, centred on the pivot.</summary>
+        public Rect rect => new Rect(-m_SizeDelta.x / 2, -m_SizeDelta.y / 2, m_SizeDelta.x, m_SizeDelta.y);
     }
 
     public class YieldInstruction
@@ -467,7 +440,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour owner;
-        internal readonly IEnumerator root;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done;
         internal object waitOn;
@@ -477,7 +449,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             this.owner = owner;
-            root = routine;
             stack.Push(routine);
         }
 
@@ -491,7 +462,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float time => (float)EngineHost.timeD;
-        public static float unscaledTime => (float)EngineHost.unscaledD;
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
         public static float timeScale { get; set; } = 1f;

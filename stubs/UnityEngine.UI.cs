@@ -81,8 +81,6 @@ namespace UnityEngine.Events
             m_PersistentCalls.Add(call);
         }
 
-        public int GetPersistentEventCount() => m_PersistentCalls.Count;
-
         protected void InvokePersistent(object[] args)
         {
             foreach (var call in m_PersistentCalls.ToArray())
@@ -159,14 +157,12 @@ namespace UnityEngine.EventSystems
 namespace UnityEngine.UI
 {
     using UnityEngine.Events;
-    using UnityEngine.EventSystems;
 
     [RequireComponent(typeof(RectTransform))]
     public abstract class Graphic : Behaviour
     {
         [SerializeField] Color m_Color = Color.white;
         [SerializeField] Material m_Material;
-        [SerializeField] bool m_RaycastTarget = true;
 
         public virtual Color color
         {
@@ -183,12 +179,6 @@ namespace UnityEngine.UI
 
         static Material defaultMaterial;
         static Material DefaultMaterial => defaultMaterial ??= new Material("Default UI Material");
-
-        public bool raycastTarget
-        {
-            get => m_RaycastTarget;
-            set => m_RaycastTarget = value;
-        }
 
         public RectTransform rectTransform => (RectTransform)transform;
     }
@@ -238,7 +228,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : Selectable
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
@@ -250,15 +240,9 @@ namespace UnityEngine.UI
             get => m_OnClick;
             set => m_OnClick = value;
         }
-
-        /// <summary>A click reaches onClick only on an active, enabled, interactable button.</summary>
-        public void OnPointerClick(PointerEventData eventData)
-        {
-            if (isActiveAndEnabled && IsInteractable()) m_OnClick.Invoke();
-        }
     }
 
-    public class Toggle : Selectable, IPointerClickHandler
+    public class Toggle : Selectable
     {
         [Serializable]
         public class ToggleEvent : UnityEvent<bool> { }
@@ -281,13 +265,6 @@ namespace UnityEngine.UI
                 m_IsOn = value;
                 m_OnValueChanged.Invoke(value);
             }
-        }
-
-        public void SetIsOnWithoutNotify(bool value) => m_IsOn = value;
-
-        public void OnPointerClick(PointerEventData eventData)
-        {
-            if (isActiveAndEnabled && IsInteractable()) isOn = !isOn;
         }
     }
 
