@@ -52,6 +52,12 @@ public static class Program
             {
                 break;
             }
+            if (line.StartsWith("#"))
+            {
+                // A comment, as in a file of commands piped in: shown, not run.
+                Console.WriteLine(line);
+                continue;
+            }
             Console.WriteLine("> " + line.Trim());
             Console.WriteLine(Commands.Run(line));
         }

@@ -183,6 +183,13 @@ public static class ScreenPrinter
             case Toggle toggle:
                 return "Case « " + Label(control) + " »" + (toggle.isOn ? " (cochée)" : "");
             default:
+                EditorTile tile = control.GetComponent<EditorTile>();
+                if (tile != null)
+                {
+                    // A level editor tile: its row and lane (as `tile ROW LANE` takes them), its kind and projectile.
+                    string projectile = tile.tileProjectile != null ? " + " + Clean(tile.tileProjectile.name) : "";
+                    return "Case « " + tile.Row + "," + tile.Lane + " " + Clean(tile.name) + projectile + " »";
+                }
                 return "Bouton « " + Label(control) + " »" + Sprites(control);
         }
     }

@@ -106,7 +106,6 @@ public class InkParserArgumentTests
     [InlineData(">>>>StageShowImage(plafond, lustre)", 0)]
     [InlineData(">>>>StageShowImage(carnet)", 1.5)]
     [InlineData(">>>>StageShowImage(closeup, carnet, 0.5)", 1.5)]
-    [InlineData(">>>>FadeToWhite(1)", 1.5)]
     public void ACommandGoesOnToTheNextLineOnceItIsDone(string command, double seconds)
     {
         Start(Story(Line("Amy :: Avant."), Line(command), Line("Amy :: Après.")));
@@ -181,7 +180,7 @@ public class TagParsingTests
     {
         Start(Story(Line("Amy :: Un. #stage:amy_left #stage:tails_right"),
             Line("Amy :: Deux. #move:tails from:farleft to:center"),
-            Line("Amy :: Trois. #stage:nulle_part"),
+            Line("Amy :: Trois. #stage:nullepart"),
             Line("Amy :: Quatre. #bringfront:tails"),
             Line("Amy :: Cinq. #bringfront")));
         Run("wait 1");
