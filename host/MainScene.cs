@@ -34,10 +34,10 @@ public static class MainScene
         canvas.gameObject.AddComponent<Canvas>().worldCamera = camera;
 
         EnvironmentView environment = BuildEnvironmentView(canvas);
-        StageManager stage = BuildStage(canvas);
-        DialogView dialog = BuildDialog(canvas);
+        BuildStage(canvas);
+        BuildDialog(canvas);
         CanvasGroup hud = BuildHud(canvas);
-        RunnerGameManager dreamGear = RunnerScenes.BuildDreamGearShell(canvas);
+        RunnerScenes.BuildDreamGearShell(canvas);
         Transform screens = Ui.Rect("Écrans", canvas, 0, 0, 1920, 1080);
         BuildSaveMenu(canvas);
         BuildInventoryScreen(canvas);
@@ -53,7 +53,7 @@ public static class MainScene
         BuildAudio();
 
         WireHud(hud, game);
-        RegisterPrefabs(game, story, environment);
+        RegisterPrefabs(game, story);
         Placeholders.RegisterArt();
     }
 
@@ -87,7 +87,7 @@ public static class MainScene
         return view;
     }
 
-    private static StageManager BuildStage(Transform canvas)
+    private static void BuildStage(Transform canvas)
     {
         RectTransform root = Ui.Rect("Scène", canvas, 0, 0, 1920, 1080);
         StageManager stage = root.gameObject.AddComponent<StageManager>();
@@ -151,7 +151,6 @@ public static class MainScene
             .Set("speakersRoot", speakers).Set("charactersCanvasGroup", characters);
         stage.speakerPositions = positions;
         tempBg.transform.SetAsFirstSibling();
-        return stage;
     }
 
     /// <summary>A stage image view named "ShowImage-Key" (the key StageManager finds it by), hidden.</summary>
@@ -167,7 +166,7 @@ public static class MainScene
         return view;
     }
 
-    private static DialogView BuildDialog(Transform canvas)
+    private static void BuildDialog(Transform canvas)
     {
         Image box = Ui.Image("Dialogue", canvas, "boite_dialogue", 0, -350, 1700, 340);
         RectTransform root = box.rectTransform;
@@ -210,7 +209,6 @@ public static class MainScene
             .Set("tooManyChoicesView", tooMany.GetComponent<TooManyChoices>())
             .Set("mainText", mainText).Set("textAnimator", animator).Set("nextArrow", nextArrow.gameObject)
             .Set("choicePrefab", choicePrefab.GetComponent<DialogChoiceButton>());
-        return dialog;
     }
 
     /// <summary>The choice button template: a backing whose sprite follows the choice's type.</summary>
@@ -329,7 +327,7 @@ public static class MainScene
 
     // ------------------------------------------------------------------ Addressables prefabs
 
-    private static void RegisterPrefabs(GameManager game, StoryManager story, EnvironmentView environment)
+    private static void RegisterPrefabs(GameManager game, StoryManager story)
     {
         Addressables.HostRegister("Screens/TitleScreen", TitleScreen(game));
         Addressables.HostRegister("Screens/Settings", SettingsScreen(game));

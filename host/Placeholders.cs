@@ -21,7 +21,7 @@ public static class Placeholders
                 Expressions.Select(expression => "portrait_" + character + "_" + expression).ToArray()));
         }
 
-        foreach (string image in new[] { "carnet", "bd_1", "bd_2", "souvenir" })
+        foreach (string image in new[] { "carnet", "bd_1", "bd_2" })
         {
             Addressables.HostRegister("StageImages/" + image, new Sprite(image));
         }

@@ -14,9 +14,10 @@ public static class Program
         string scene = "Main";
         string storyPath = MainScene.DefaultStoryPath;
         string data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".train-des-reves");
-        for (int i = 0; i + 1 < args.Length; i += 2)
+        for (int i = 0; i < args.Length; i += 2)
         {
-            switch (args[i])
+            // An option without its value is a usage error too.
+            switch (i + 1 < args.Length ? args[i] : null)
             {
                 case "--scene": scene = args[i + 1]; break;
                 case "--story": storyPath = args[i + 1]; break;
@@ -26,12 +27,6 @@ public static class Program
                     return 2;
             }
         }
-        if (args.Length % 2 != 0)
-        {
-            Console.Error.WriteLine("Usage: Host [--scene Main|RunnerWorkbench] [--story PATH] [--data DIR]");
-            return 2;
-        }
-
         Directory.CreateDirectory(data);
         Application.persistentDataPath = Path.GetFullPath(data);
         if (scene == "RunnerWorkbench")

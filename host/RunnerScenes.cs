@@ -67,7 +67,7 @@ public static class RunnerScenes
         BreakingTile starBreakingTile = TileTemplate<BreakingTile>("StarBreakingTile", templates, 1f);
         TrainHandTile handBreakoutTile = TileTemplate<TrainHandTile>("HandBreakoutTile", templates, 0.8f);
         ItemCapsuleTile ringCapsuleTile = TileTemplate<ItemCapsuleTile>("RingCapsuleTile", templates, 0.8f);
-        ringCapsuleTile.Set("capsule", Sprite("Capsule", ringCapsuleTile.transform, "capsule").gameObject);
+        ringCapsuleTile.Set("ring", Sprite("Capsule", ringCapsuleTile.transform, "capsule").gameObject).Set("rings", 5);
         BreakingTile breakDownTile = TileTemplate<BreakingTile>("BreakDownTile", templates, 1f);
         breakDownTile.Set("breakDistance", 6f);
 
@@ -153,7 +153,7 @@ public static class RunnerScenes
     /// The main scene's DreamGear shell: RunnerGameManager with its database, camera, texts and an
     /// animator whose clips end in the manager's animation events.
     /// </summary>
-    public static RunnerGameManager BuildDreamGearShell(Transform parent)
+    public static void BuildDreamGearShell(Transform parent)
     {
         CanvasGroup shell = Ui.Group("DreamGear", parent);
         GameObject shellObject = shell.gameObject;
@@ -179,7 +179,6 @@ public static class RunnerScenes
         manager.minigameMusic = new AudioClip("dreamgear", 60);
         manager.minigameMusicAddress = "dreamgear";
         manager.dreamGearStartSfx = new AudioClip("DreamGear_Start");
-        return manager;
     }
 
     /// <summary>
@@ -304,14 +303,14 @@ public static class RunnerScenes
         // The DreamGear shows its track through its shell; once its Hide clip has played, it shows nothing.
         RunnerGameManager shell = RunnerGameManager.Instance;
         if (shell != null && shell.gameObject.activeInHierarchy && shell.GetComponent<CanvasGroup>().alpha <= 0
-            && (TrackManager)Field(shell, "runnerGameController") == track)
+            && Field<TrackManager>(shell, "runnerGameController") == track)
         {
             return null;
         }
 
-        Player.PlayerState state = ((Player)Field(track, "_player")).GetPlayerState();
-        Vector2 playerCartPos = (Vector2)Field(track, "playerCartPos");
-        int ringsToWin = (int)Field(track, "ringsToWin");
+        Player.PlayerState state = Field<Player>(track, "_player").GetPlayerState();
+        Vector2 playerCartPos = Field<Vector2>(track, "playerCartPos");
+        int ringsToWin = Field<int>(track, "ringsToWin");
         return string.Format(CultureInfo.InvariantCulture, "Coureur : voie {0}, hauteur {1:0.0}, anneaux {2}/{3}, {4}",
             Mathf.RoundToInt(-playerCartPos.x) + 1, state.verticalPos, state.rings, ringsToWin,
             state.isDead ? "mort" : "en vie");
@@ -409,8 +408,9 @@ public static class RunnerScenes
         return Ui.Image(name, parent, "liste", x, y, 400, 60).gameObject.AddComponent<TMP_Dropdown>();
     }
 
-    private static object Field(object target, string name)
+    /// <summary>A field of the object's own class, private ones included, as the screen (and the tests) read it.</summary>
+    public static T Field<T>(object target, string name)
     {
-        return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+        return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
     }
 }

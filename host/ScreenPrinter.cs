@@ -150,10 +150,9 @@ public static class ScreenPrinter
             {
                 return Portrait(character, image);
             }
-            string glow = image.GetComponent<HoverEffect>() != null && image.material.GetFloat("_GlowScale") > 0 ? " (lueur)" : "";
             if (image.sprite != null)
             {
-                return "Image " + image.sprite.name + glow;
+                return "Image " + image.sprite.name + Glow(image);
             }
             return "Couleur " + Clean(image.name) + " " + Hex(image.color) + Alpha(image.color.a * alpha);
         }
@@ -207,9 +206,15 @@ public static class ScreenPrinter
     {
         var sprites = control.GetComponentsInChildren<Image>()
             .Where(image => image.enabled && image.sprite != null && image.color.a > 0.01f)
-            .Select(image => image.sprite.name + (image.GetComponent<HoverEffect>() != null && image.material.GetFloat("_GlowScale") > 0 ? " (lueur)" : ""))
+            .Select(image => image.sprite.name + Glow(image))
             .ToList();
         return sprites.Count > 0 ? " [" + string.Join(", ", sprites) + "]" : "";
+    }
+
+    /// <summary>" (lueur)" while a HoverEffect makes the image glow.</summary>
+    private static string Glow(Image image)
+    {
+        return image.GetComponent<HoverEffect>() != null && image.material.GetFloat("_GlowScale") > 0 ? " (lueur)" : "";
     }
 
     /// <summary>The text as shown: without rich-text tags, cut at maxVisibleCharacters, on one line.</summary>

@@ -27,18 +27,13 @@ public class EventManager : MonoBehaviour
 
     public static void StartListening(string eventName, Action<Dictionary<string, object>> listener)
     {
-        if (Current == null)
-        {
-            _instance = new GameObject("EventManager").AddComponent<EventManager>();
-        }
-
-        _instance.eventDictionary.TryGetValue(eventName, out var listeners);
-        _instance.eventDictionary[eventName] = listeners + listener;
+        Current.eventDictionary.TryGetValue(eventName, out var listeners);
+        Current.eventDictionary[eventName] = listeners + listener;
     }
 
     public static void StopListening(string eventName, Action<Dictionary<string, object>> listener)
     {
-        // Called from OnDisable while a scene is torn down, so it never creates a manager.
+        // Called from OnDisable while a scene is torn down, when its manager may be gone.
         if (Current == null || !_instance.eventDictionary.TryGetValue(eventName, out var listeners))
         {
             return;

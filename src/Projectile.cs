@@ -11,16 +11,9 @@ public class Projectile : MonoBehaviour
     [SerializeField] private float launchDelay;
     [SerializeField] private float colliderSize = 0.6f;
 
-    private IsometricTransform _isometricTransform;
-
     public IsometricTransform IsometricTransform
     {
-        get
-        {
-            if (_isometricTransform == null)
-                _isometricTransform = GetComponent<IsometricTransform>();
-            return _isometricTransform;
-        }
+        get { return GetComponent<IsometricTransform>(); }
     }
 
     public ProjectileType ProjectileType

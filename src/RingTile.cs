@@ -1,11 +1,12 @@
 using UnityEngine;
 
 /// <summary>
-/// Gives the player one ring, once; the ring disappears when taken.
+/// Gives the player its rings (one unless set otherwise), once; the ring disappears when taken.
 /// </summary>
 public class RingTile : Tile
 {
     [SerializeField] private GameObject ring;
+    [SerializeField] private int rings = 1;
 
     private bool _collected;
 
@@ -23,6 +24,6 @@ public class RingTile : Tile
 
         _collected = true;
         ring.SetActive(false);
-        player.SetRings(player.GetPlayerState().rings + 1);
+        player.SetRings(player.GetPlayerState().rings + rings);
     }
 }

@@ -324,8 +324,6 @@ public class StageManager : MonoBehaviour {
         }
         // Loading starts before the one-second fade, so most of the load time is hidden behind the
         // overlay.
-        // This coroutine continues the story itself, so the view's own continue is suppressed.
-        tempBGView.PreventContinue();
         tempBGView.ShowImage(assetKey, true);
         overlay.gameObject.SetActive(true);
 

@@ -15,16 +15,10 @@ public class Tile : MonoBehaviour
     public bool drawGizmo;
 
     private Color _tileColor;
-    private IsometricTransform _isometricTransform;
 
     public IsometricTransform IsometricTransform
     {
-        get
-        {
-            if (_isometricTransform == null)
-                _isometricTransform = GetComponent<IsometricTransform>();
-            return _isometricTransform;
-        }
+        get { return GetComponent<IsometricTransform>(); }
     }
 
     public Vector2 CartesianPos

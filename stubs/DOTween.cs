@@ -115,11 +115,7 @@ namespace DG.Tweening
         }
     }
 
-    public abstract class Tweener : Tween
-    {
-    }
-
-    public class TweenerCore<T> : Tweener
+    public class TweenerCore<T> : Tween
     {
         private readonly DOGetter<T> getter;
         private readonly DOSetter<T> setter;
@@ -183,11 +179,6 @@ namespace DG.Tweening
             entries.Insert(index, new Entry { at = atPosition, tween = t });
             duration = Math.Max(duration, atPosition + t.delay + t.duration);
             return this;
-        }
-
-        public Sequence Append(Tween t)
-        {
-            return Insert(duration, t);
         }
 
         public Sequence AppendInterval(float interval)
@@ -282,18 +273,15 @@ namespace DG.Tweening
             running.Remove(t);
         }
 
-        internal static int Kill(object target)
+        internal static void Kill(object target)
         {
-            int killed = 0;
             foreach (Tween t in running)
             {
                 if (t.active && ReferenceEquals(t.target, target))
                 {
                     t.Kill();
-                    killed++;
                 }
             }
-            return killed;
         }
 
         private static void KillAll()
@@ -439,10 +427,10 @@ namespace DG.Tweening
             }, endValue, duration, DOTween.LerpFloat);
         }
 
-        // Kills the running tweens made on this target; returns how many.
-        public static int DOKill(this Component target)
+        // Kills the running tweens made on this target.
+        public static void DOKill(this Component target)
         {
-            return DOTween.Kill(target);
+            DOTween.Kill(target);
         }
     }
 }

@@ -317,11 +317,6 @@ namespace Ink.Runtime
         {
             this.itemName = itemName;
         }
-
-        public override string ToString()
-        {
-            return itemName;
-        }
     }
 
     // An ink list: its items are the keys (each with its itemName), valued 1, 2, ... in order.
@@ -338,11 +333,6 @@ namespace Ink.Runtime
         public bool ContainsItemNamed(string itemName)
         {
             return Keys.Any(key => key.itemName == itemName);
-        }
-
-        public override string ToString()
-        {
-            return string.Join(", ", Keys.Select(key => key.itemName));
         }
     }
 }

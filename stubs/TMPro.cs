@@ -59,17 +59,9 @@ namespace TMPro
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] private SubmitEvent m_OnSubmit = new SubmitEvent();
 
-        public OnChangeEvent onValueChanged
-        {
-            get => m_OnValueChanged;
-            set => m_OnValueChanged = value;
-        }
+        public OnChangeEvent onValueChanged => m_OnValueChanged;
 
-        public SubmitEvent onSubmit
-        {
-            get => m_OnSubmit;
-            set => m_OnSubmit = value;
-        }
+        public SubmitEvent onSubmit => m_OnSubmit;
 
         // Setting a different text fires onValueChanged.
         public string text
@@ -116,10 +108,6 @@ namespace TMPro
         {
             public string text;
 
-            public OptionData()
-            {
-            }
-
             public OptionData(string text)
             {
                 this.text = text;
@@ -135,11 +123,7 @@ namespace TMPro
         [SerializeField] private int m_Value;
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-        public DropdownEvent onValueChanged
-        {
-            get => m_OnValueChanged;
-            set => m_OnValueChanged = value;
-        }
+        public DropdownEvent onValueChanged => m_OnValueChanged;
 
         public List<OptionData> options
         {

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's assets and built-in components: Sprite, SpriteAtlas
 // (UnityEngine.U2D; named blank sprites), Material, TextAsset, AudioClip, AudioSource (records
-// what plays), AudioMixerGroup (UnityEngine.Audio), Animator (parameters plus clips the host
-// declares), Camera, Canvas, CanvasGroup, Renderer, MeshRenderer and SpriteRenderer.
+// what plays), Animator (parameters plus clips the host declares), Camera, Canvas, CanvasGroup,
+// Renderer, MeshRenderer, SpriteRenderer, and UnityEngine.Audio's AudioMixerGroup.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,7 +33,6 @@ namespace UnityEngine
         public void SetFloat(string property, float value) => floats[property] = value;
         public float GetFloat(string property) => floats.TryGetValue(property, out var v) ? v : 0f;
         public void SetTextureScale(string property, Vector2 scale) => textureScales[property] = scale;
-        public Vector2 GetTextureScale(string property) => textureScales.TryGetValue(property, out var v) ? v : Vector2.one;
     }
 
     public class TextAsset : Object
@@ -43,7 +42,6 @@ namespace UnityEngine
         public TextAsset(string text) { m_Text = text; }
 
         public string text => m_Text;
-        public override string ToString() => m_Text;
     }
 
     public class AudioClip : Object
@@ -66,8 +64,6 @@ namespace UnityEngine
         [SerializeField] AudioClip m_Clip;
         [SerializeField] float m_Volume = 1f;
         [SerializeField] bool m_Loop;
-        bool playing;
-        double startedAt;
 
         public AudioClip clip
         {
@@ -87,23 +83,15 @@ namespace UnityEngine
             set => m_Loop = value;
         }
 
-        public float time => playing ? (float)(EngineHost.unscaledD - startedAt) : 0f;
-
-        public bool isPlaying => playing && m_Clip != null && isActiveAndEnabled && (m_Loop || time < m_Clip.length);
-
         public void Play()
         {
             if (m_Clip == null || !isActiveAndEnabled) return;
-            playing = true;
-            startedAt = EngineHost.unscaledD;
             HostLog.Add(name + ": " + m_Clip.name + (m_Loop ? " (loop)" : ""));
         }
 
-        public void Stop() => playing = false;
+        public void Stop() { }
 
-        public void PlayOneShot(AudioClip oneShot) => PlayOneShot(oneShot, 1f);
-
-        public void PlayOneShot(AudioClip oneShot, float volumeScale)
+        public void PlayOneShot(AudioClip oneShot)
         {
             if (oneShot == null || !isActiveAndEnabled) return;
             HostLog.Add(name + ": " + oneShot.name + " (one shot)");
@@ -160,9 +148,7 @@ namespace UnityEngine
         }
 
         public void SetBool(string name, bool value) => parameters[name] = value;
-        public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
         public void SetFloat(string name, float value) => parameters[name] = value;
-        public float GetFloat(string name) => parameters.TryGetValue(name, out var v) && v is float f ? f : 0f;
     }
 
     public class Camera : Behaviour
@@ -221,12 +207,6 @@ namespace UnityEngine
             get => m_Material;
             set => m_Material = value;
         }
-
-        public Material material
-        {
-            get => m_Material;
-            set => m_Material = value;
-        }
     }
 
     public class MeshRenderer : Renderer
@@ -273,6 +253,7 @@ namespace UnityEngine.U2D
 
 namespace UnityEngine.Audio
 {
+    // Holds the namespace that NameEntryScreen's `using UnityEngine.Audio;` names.
     public class AudioMixerGroup : Object
     {
     }

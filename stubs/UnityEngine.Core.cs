@@ -36,7 +36,6 @@ namespace UnityEngine
         public static implicit operator bool(Object o) => !IsNull(o);
         public override bool Equals(object other) => other is Object o ? this == o : (other == null && IsNull(this));
         public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
-        public override string ToString() => name + " (" + GetType().FullName + ")";
 
         public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null);
 
@@ -46,12 +45,10 @@ namespace UnityEngine
             return (T)EngineHost.Clone(original, parent);
         }
 
-        public static void Destroy(Object obj) => Destroy(obj, 0f);
-
-        public static void Destroy(Object obj, float t)
+        public static void Destroy(GameObject obj)
         {
             if (IsNull(obj)) return;
-            EngineHost.pendingDestroys.Add((obj, EngineHost.timeD + t));
+            EngineHost.pendingDestroys.Add(obj);
         }
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
@@ -64,7 +61,6 @@ namespace UnityEngine
                 foreach (var go in EngineHost.Walk(root))
                 {
                     if (!go.activeInHierarchy) continue;
-                    if (go is T g) found.Add(g);
                     foreach (var c in go.m_Components)
                         if (c is T tc) found.Add(tc);
                 }
@@ -92,8 +88,6 @@ namespace UnityEngine
             m_Transform.m_GameObject = this;
             m_Components.Add(m_Transform);
             if (!m_IsAsset) EngineHost.sceneRoots.Add(this);
-            foreach (var t in components)
-                if (!typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
         }
 
         public Transform transform => m_Transform;
@@ -127,8 +121,7 @@ namespace UnityEngine
                 return m_Transform;
             }
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (rt != null && GetComponent(rt) == null) AddComponent(rt);
+                if (GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
             var c = (Component)Activator.CreateInstance(type, true);
             c.m_GameObject = this;
             m_Components.Add(c);
@@ -153,13 +146,11 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() => m_Components.OfType<T>().ToArray();
 
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-
-        public T GetComponentInChildren<T>(bool includeInactive)
+        public T GetComponentInChildren<T>()
         {
             foreach (var go in EngineHost.Walk(this))
             {
-                if (!includeInactive && !go.activeInHierarchy) continue;
+                if (!go.activeInHierarchy) continue;
                 var c = go.GetComponent<T>();
                 if (c != null) return c;
             }
@@ -221,8 +212,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
-        public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>(false);
-        public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
@@ -280,8 +269,6 @@ namespace UnityEngine
         {
             if (routine != null && routine.owner == this) routine.Stop();
         }
-
-        public void StopAllCoroutines() => EngineHost.StopCoroutines(this);
     }
 
     public class Transform : Component, IEnumerable
@@ -356,17 +343,8 @@ namespace UnityEngine
             return false;
         }
 
-        /// <summary>Child by name, or by a "a/b" path.</summary>
-        public Transform Find(string n)
-        {
-            Transform t = this;
-            foreach (var part in n.Split('/'))
-            {
-                t = t.m_Children.FirstOrDefault(c => c.m_GameObject.name == part);
-                if (t == null) return null;
-            }
-            return t;
-        }
+        /// <summary>Child by name.</summary>
+        public Transform Find(string n) => m_Children.FirstOrDefault(c => c.m_GameObject.name == n);
 
         List<Transform> Siblings => m_Parent != null ? m_Parent.m_Children : null;
 
@@ -418,11 +396,7 @@ namespace UnityEngine
         public Rect rect => new Rect(-m_SizeDelta.x / 2, -m_SizeDelta.y / 2, m_SizeDelta.x, m_SizeDelta.y);
     }
 
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float m_Seconds;
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
@@ -437,7 +411,7 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal readonly MonoBehaviour owner;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
@@ -463,7 +437,6 @@ namespace UnityEngine
     {
         public static float time => (float)EngineHost.timeD;
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount => EngineHost.frame;
     }
@@ -475,13 +448,12 @@ namespace UnityEngine
         internal static readonly List<GameObject> sceneRoots = new List<GameObject>();
         internal static readonly List<Behaviour> behaviours = new List<Behaviour>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        internal static readonly List<(Object obj, double at)> pendingDestroys = new List<(Object, double)>();
+        internal static readonly List<GameObject> pendingDestroys = new List<GameObject>();
         internal static readonly List<(Animator animator, string message, double at)> animatorTimers = new List<(Animator, string, double)>();
         internal static int assetDepth;
         internal static bool building;
         internal static string activeSceneName = "";
         internal static double timeD;
-        internal static double unscaledD;
         internal static int frame;
 
         public static event Action AfterUpdate;
@@ -536,9 +508,7 @@ namespace UnityEngine
         public static void Step()
         {
             frame++;
-            Time.unscaledDeltaTime = FrameTime;
             Time.deltaTime = FrameTime * Time.timeScale;
-            unscaledD += FrameTime;
             timeD += Time.deltaTime;
             Input.NextFrame();
 
@@ -575,12 +545,11 @@ namespace UnityEngine
             foreach (var b in behaviours.ToArray())
                 if (b.m_Live && b.m_Started && !b.m_Destroyed) Send(b, "LateUpdate");
 
-            for (int guard = 0; guard < 100; guard++)
+            for (int guard = 0; guard < 100 && pendingDestroys.Count > 0; guard++)
             {
-                var due = pendingDestroys.Where(p => p.at <= timeD + 1e-6).ToList();
-                if (due.Count == 0) break;
-                pendingDestroys.RemoveAll(p => p.at <= timeD + 1e-6);
-                foreach (var p in due) DestroyNow(p.obj);
+                var due = pendingDestroys.ToList();
+                pendingDestroys.Clear();
+                foreach (var obj in due) DestroyNow(obj);
             }
         }
 
@@ -653,50 +622,27 @@ namespace UnityEngine
                 if (c.owner == mb) c.Stop();
         }
 
-        internal static void DestroyNow(Object obj)
+        internal static void DestroyNow(GameObject go)
         {
-            if (obj.m_Destroyed) return;
-            if (obj is GameObject go)
-            {
-                var all = Walk(go).ToList();
-                foreach (var g in all)
-                    foreach (var c in g.m_Components.ToArray())
-                        if (c is Behaviour b && b.m_Live)
-                        {
-                            b.m_Live = false;
-                            if (b is MonoBehaviour mb) StopCoroutines(mb);
-                            Send(b, "OnDisable");
-                        }
-                foreach (var g in all)
-                    foreach (var c in g.m_Components.ToArray())
-                        if (c is Behaviour b && b.m_Awoken && !b.m_Destroyed) Send(b, "OnDestroy");
-                go.m_Transform.Detach();
-                foreach (var g in all)
-                {
-                    g.m_Destroyed = true;
-                    foreach (var c in g.m_Components) Forget(c);
-                }
-            }
-            else if (obj is Transform)
-            {
-                Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
-            }
-            else if (obj is Component comp)
-            {
-                if (comp is Behaviour b)
-                {
-                    if (b.m_Live)
+            if (go.m_Destroyed) return;
+            var all = Walk(go).ToList();
+            foreach (var g in all)
+                foreach (var c in g.m_Components.ToArray())
+                    if (c is Behaviour b && b.m_Live)
                     {
                         b.m_Live = false;
                         if (b is MonoBehaviour mb) StopCoroutines(mb);
                         Send(b, "OnDisable");
                     }
-                    if (b.m_Awoken) Send(b, "OnDestroy");
-                }
-                comp.m_GameObject.m_Components.Remove(comp);
-                Forget(comp);
+            foreach (var g in all)
+                foreach (var c in g.m_Components.ToArray())
+                    if (c is Behaviour b && b.m_Awoken && !b.m_Destroyed) Send(b, "OnDestroy");
+            go.m_Transform.Detach();
+            foreach (var g in all)
+            {
+                g.m_Destroyed = true;
+                foreach (var c in g.m_Components) Forget(c);
             }
-            else obj.m_Destroyed = true;
         }
 
         static void Forget(Component c)

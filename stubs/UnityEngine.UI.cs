@@ -33,7 +33,6 @@ namespace UnityEngine.Events
                 2 => floatArgument,
                 3 => stringArgument,
                 4 => objectArgument,
-                5 => (int)floatArgument,
                 _ => null,
             };
             foreach (var m in target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public))
@@ -60,7 +59,7 @@ namespace UnityEngine.Events
     {
         [SerializeField] List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
 
-        /// <summary>Host: a listener kept with the event as a scene keeps it: target.methodName(), or with one fixed argument (bool, float, int, string or Object).</summary>
+        /// <summary>Host: a listener kept with the event as a scene keeps it: target.methodName(), or with one fixed argument (bool, float, string or Object).</summary>
         public void HostAddPersistentListener(Object target, string methodName)
         {
             m_PersistentCalls.Add(new PersistentCall { target = target, methodName = methodName });
@@ -73,7 +72,6 @@ namespace UnityEngine.Events
             {
                 case bool b: call.boolArgument = b; call.argumentKind = 1; break;
                 case float f: call.floatArgument = f; call.argumentKind = 2; break;
-                case int i: call.floatArgument = i; call.argumentKind = 5; break;
                 case string s: call.stringArgument = s; call.argumentKind = 3; break;
                 case Object o: call.objectArgument = o; call.argumentKind = 4; break;
                 default: throw new ArgumentException("Unsupported persistent argument " + argument);
@@ -103,7 +101,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction> listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
         public void RemoveAllListeners() => listeners.Clear();
 
         public void Invoke()
@@ -119,7 +116,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
         public void RemoveAllListeners() => listeners.Clear();
 
         public void Invoke(T0 arg0)
@@ -136,22 +132,13 @@ namespace UnityEngine.EventSystems
     {
     }
 
-    public class BaseEventData
+    public class PointerEventData
     {
-        public BaseEventData(EventSystem eventSystem) { }
+        public PointerEventData(EventSystem eventSystem) { }
     }
 
-    public class PointerEventData : BaseEventData
-    {
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-    }
-
-    public interface IEventSystemHandler { }
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
-    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+    public interface IPointerEnterHandler { void OnPointerEnter(PointerEventData eventData); }
+    public interface IPointerExitHandler { void OnPointerExit(PointerEventData eventData); }
 }
 
 namespace UnityEngine.UI
@@ -183,11 +170,7 @@ namespace UnityEngine.UI
         public RectTransform rectTransform => (RectTransform)transform;
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-    }
-
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
         [SerializeField] Sprite m_Sprite;
         [SerializeField] float m_AlphaHitTestMinimumThreshold;
@@ -214,18 +197,6 @@ namespace UnityEngine.UI
             get => m_Interactable;
             set => m_Interactable = value;
         }
-
-        /// <summary>Interactable itself and under no CanvasGroup that forbids it (up to one ignoring its parents).</summary>
-        public bool IsInteractable()
-        {
-            if (!m_Interactable) return false;
-            for (var t = transform; t != null; t = t.parent)
-            {
-                var group = t.GetComponent<CanvasGroup>();
-                if (group != null && group.enabled && !group.interactable) return false;
-            }
-            return true;
-        }
     }
 
     public class Button : Selectable
@@ -235,11 +206,7 @@ namespace UnityEngine.UI
 
         [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
-        public ButtonClickedEvent onClick
-        {
-            get => m_OnClick;
-            set => m_OnClick = value;
-        }
+        public ButtonClickedEvent onClick => m_OnClick;
     }
 
     public class Toggle : Selectable
@@ -250,11 +217,7 @@ namespace UnityEngine.UI
         [SerializeField] bool m_IsOn;
         [SerializeField] ToggleEvent m_OnValueChanged = new ToggleEvent();
 
-        public ToggleEvent onValueChanged
-        {
-            get => m_OnValueChanged;
-            set => m_OnValueChanged = value;
-        }
+        public ToggleEvent onValueChanged => m_OnValueChanged;
 
         public bool isOn
         {
@@ -268,20 +231,16 @@ namespace UnityEngine.UI
         }
     }
 
-    public abstract class LayoutGroup : Behaviour
+    public abstract class HorizontalOrVerticalLayoutGroup : Behaviour
     {
         [SerializeField] RectOffset m_Padding = new RectOffset();
+        [SerializeField] float m_Spacing;
 
         public RectOffset padding
         {
             get => m_Padding;
             set => m_Padding = value;
         }
-    }
-
-    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
-    {
-        [SerializeField] float m_Spacing;
 
         public float spacing
         {

@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 using static MainKit;
 
@@ -349,14 +348,7 @@ public class MainJobTests
         string credits = Click("Crédits");
         See("« Le Train des Rêves — une enquête à bord.", credits);
         NotSee("Le Train des Rêves — une enquête", Click("Fermer"));
-
-        // HoverEffect glows while the pointer is over its image, not after it leaves.
-        LibraryRoom();
-        Run("click Borne d’arcade", "wait 2", "click Continuer");
-        See("Bouton « Course » [option (lueur)]", Run("hover Course"));
-        Run("hover Partir");
-        Assert.Equal(0, Find("Course").GetComponent<Image>().material.GetFloat("_GlowScale"));
-        Assert.Equal(1, Find("Partir").GetComponent<Image>().material.GetFloat("_GlowScale"));
+        // HoverEffect: Job11's pickers glow under the pointer.
     }
 
     /// <summary>An ink list holding these items, as the story's "Inventory" does.</summary>

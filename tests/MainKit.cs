@@ -9,7 +9,7 @@ using Xunit;
 
 /// <summary>
 /// Plays the host's main scene as a player does: builds it in a fresh data folder, reads the
-/// printed screen, and clicks controls by the label the screen shows.
+/// printed screen, and clicks controls by the label the screen shows. The runner tests use it too.
 /// </summary>
 public static class MainKit
 {
@@ -20,11 +20,21 @@ public static class MainKit
         return Restart(storyJson);
     }
 
-    /// <summary>Points saves and settings at a new empty folder.</summary>
+    private static string dataFolder;
+
+    /// <summary>
+    /// Points saves and settings at a new empty folder (PlayerPrefs reloads on a new path), so no
+    /// test sees another's; the previous test's folder goes.
+    /// </summary>
     public static void FreshData()
     {
-        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "main-tests-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(Application.persistentDataPath);
+        if (dataFolder != null && Directory.Exists(dataFolder))
+        {
+            Directory.Delete(dataFolder, true);
+        }
+        dataFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dataFolder);
+        Application.persistentDataPath = dataFolder;
     }
 
     /// <summary>A story of one knot, "Start", holding these items (JSON), with the variables the stage observes.</summary>

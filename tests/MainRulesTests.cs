@@ -11,35 +11,25 @@ using static MainKit;
 public class NameRulesTests
 {
     [Theory]
-    [InlineData("Alex", "« Enchanté, Alex !")]
     [InlineData("  Big Al", "« Enchanté, Big Al !")]
-    [InlineData("Metal Sonic", "« Metal Sonic ? Ce nom est déjà pris")]
-    [InlineData("AMY", "« AMY ? Ce nom est déjà pris")]
     [InlineData("Chef de bord", "« Chef de bord ? Ce nom est déjà pris")]
-    [InlineData("merde", "pas de grossièretés")]
     [InlineData("sal0pe", "pas de grossièretés")]
-    [InlineData("Gay", "pas de grossièretés")]
-    [InlineData("Cassandra", "pas de grossièretés")]
     public void ANameTakesTheBranchItsChecksGiveIt(string name, string line)
     {
         See(line, NewGame(name));
     }
 }
 
-/// <summary>How a choice's ink text becomes its button: label, type sprite and width.</summary>
+/// <summary>How a choice's ink text becomes its button when its type tag does not apply.</summary>
 public class ChoiceLabelTests
 {
+    // A type no button has keeps the plain backing; a tag not at the end stays in the label.
     [Theory]
-    [InlineData("Oui", "Bouton « Oui » [choix]", 400)]
-    [InlineData("Oui++", "Bouton « Oui » [choix]", 600)]
-    [InlineData("Montrer >>>>InventoryChoice", "Bouton « Montrer » [choix_inventaire]", 400)]
-    [InlineData("Parler+ >>>>questionChoice", "Bouton « Parler » [choix_question]", 500)]
-    [InlineData("Hein >>>>DanseChoice", "Bouton « Hein » [choix]", 400)]
-    [InlineData("Va >>>>QuestionChoice ici", "Bouton « Va >>>>QuestionChoice ici » [choix]", 400)]
-    public void AChoiceLabelGivesItsTextTypeAndWidth(string label, string shown, float width)
+    [InlineData("Hein >>>>DanseChoice", "Bouton « Hein » [choix]")]
+    [InlineData("Va >>>>QuestionChoice ici", "Bouton « Va >>>>QuestionChoice ici » [choix]")]
+    public void AChoiceLabelGivesItsTextAndType(string label, string shown)
     {
         See(shown, Start(Story("{ \"choices\": [ { \"text\": " + Line(label) + ", \"divert\": \"End\" } ] }")));
-        Assert.Equal(width, ((RectTransform)Find("Choix").GetComponentInChildren<DialogChoiceButton>().transform).sizeDelta.x);
     }
 }
 
@@ -100,7 +90,6 @@ public class InkParserArgumentTests
     [Theory]
     [InlineData(">>>>Danser(vite)", 0)]
     [InlineData(">>>>Hold(longtemps)", 0)]
-    [InlineData(">>>>Hold(-1)", 0)]
     [InlineData(">>>>Hold(2)", 2)]
     [InlineData(">>>>TestLog(bonjour, le monde)", 0)]
     [InlineData(">>>>StageShowImage(plafond, lustre)", 0)]

@@ -5,6 +5,8 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static MainKit;
+using static RunnerScenes;
 using static RunnerTestKit;
 
 /// <summary>
@@ -15,12 +17,9 @@ public class RunnerJobTests
 {
     internal static void OpenMainScene()
     {
-        FreshData();
-        MainScene.Build();
-        EngineHost.Run(1);
         // "Nouvelle partie" on the title screen, then a name as the name entry would give.
-        Assert.Contains("[1] Bouton « Nouvelle partie »", ScreenPrinter.Print());
-        Commands.Run("click 1");
+        Start();
+        Click("Nouvelle partie");
         EngineHost.Run(2);
         StoryManager.Instance.SetVariable("PLAYER_NAME", "Alex");
     }
@@ -123,10 +122,7 @@ public class RunnerJobTests
     [Fact]
     public void WorkbenchEditsPlaysAndSavesALevelAsNew()
     {
-        FreshData();
-        EngineHost.LoadScene("RunnerWorkbench", RunnerScenes.BuildWorkbenchScene);
-        EngineHost.Step();
-        RunnerLevelEditor editor = Object.FindObjectOfType<RunnerLevelEditor>();
+        RunnerLevelEditor editor = OpenWorkbench();
         Assert.Equal("RunnerWorkbench", SceneManager.GetActiveScene().name);
         Assert.Equal("DBID: 1", Find<TextMeshProUGUI>("DBID").text);
 

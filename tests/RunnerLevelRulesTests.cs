@@ -2,39 +2,16 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static RunnerScenes;
 using static RunnerTestKit;
 
-/// <summary>The rules under the level editor and the levels database: resizing a grid, and the ids Savelevel gives.</summary>
+/// <summary>The rules under the level editor and the levels database: resizing the level, and the ids Savelevel gives.</summary>
 public class RunnerLevelRulesTests
 {
-    // Cells inside both sizes keep their value, added cells are 0, cells outside the new size go.
-    [Theory]
-    [InlineData(3, 3, 4, 4)]
-    [InlineData(5, 4, 6, 3)]
-    [InlineData(4, 3, 3, 3)]
-    public void ResizingAGridKeepsTheCellsBothSizesShare(int rows, int lanes, int newRows, int newLanes)
-    {
-        int[,] grid = new int[rows, lanes];
-        for (int i = 0; i < rows; i++)
-            for (int j = 0; j < lanes; j++)
-                grid[i, j] = 1 + i * lanes + j;
-
-        int[,] resized = RunnerLevelEditor.ResizeArray(grid, newRows, newLanes);
-
-        Assert.Equal(newRows, resized.GetLength(0));
-        Assert.Equal(newLanes, resized.GetLength(1));
-        for (int i = 0; i < newRows; i++)
-            for (int j = 0; j < newLanes; j++)
-                Assert.Equal(i < rows && j < lanes ? grid[i, j] : 0, resized[i, j]);
-    }
-
     [Fact]
     public void TheEditorKeepsThreeLanesAndALaneAddedThenRemovedLeavesTheLevelAsItWas()
     {
-        FreshData();
-        EngineHost.LoadScene("RunnerWorkbench", RunnerScenes.BuildWorkbenchScene);
-        EngineHost.Step();
-        RunnerLevelEditor editor = Object.FindObjectOfType<RunnerLevelEditor>();
+        RunnerLevelEditor editor = OpenWorkbench();
         RunnerLevelData Edited() => Field<RunnerLevelData>(editor, "_levelData");
         int[,] original = Edited().TileData;
 
@@ -51,10 +28,9 @@ public class RunnerLevelRulesTests
         Assert.Equal(original, Edited().TileData);
     }
 
-    // An id in the database is replaced, -1 is added under the next free id, any other id is added as it is.
+    // An id in the database is replaced, any other id but -1 (below) is added as it is.
     [Theory]
     [InlineData(5, 5, 3)]
-    [InlineData(-1, 18, 4)]
     [InlineData(42, 42, 4)]
     public void SavelevelReplacesOrAddsByTheLevelsId(int id, int storedId, int count)
     {

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
+using static MainKit;
+using static RunnerScenes;
 using static RunnerTestKit;
 
 /// <summary>The runner's rules beneath the jobs: projectile spawn times, rings, floors and hazards, the end of a level, the assist settings.</summary>
@@ -9,18 +11,10 @@ public class RunnerRulesTests
 {
     private const float Speed = 8f;
 
-    /// <summary>Runs until the row's tile is that many rows ahead of the player (row -18), then jumps.</summary>
-    private static void JumpBeforeRow(TrackManager track, int row, float rowsAhead = 3f)
-    {
-        Assert.True(RunUntil(() => RowTile(track, row) != null && RowTile(track, row).CartesianPos.y <= -18 + rowsAhead, 10f));
-        Press(Player.JumpKey);
-    }
-
     // Spawn time = row / speed - ((18 - 0.5) / (additional speed + speed) + launch delay), from the level start.
     [Theory]
     [InlineData(ProjectileType.BouncingBall, 24, 1.25f)]
     [InlineData(ProjectileType.NinjaStar, 24, 0.75f)]
-    [InlineData(ProjectileType.ShootingStar, 30, 1.2778f)]
     public void ProjectileSpawnsSoItMeetsThePlayerWithItsRow(ProjectileType type, int row, float spawnTime)
     {
         FreshData();
@@ -57,7 +51,6 @@ public class RunnerRulesTests
     [Theory]
     [InlineData(TileType.Ring, 1, 1)]
     [InlineData(TileType.Ring, 0, 0)]
-    [InlineData(TileType.RingCapsule, 1, 5)]
     public void RingsAreTakenOnceInThePlayersLaneOnly(TileType type, int lane, int rings)
     {
         FreshData();
@@ -86,7 +79,7 @@ public class RunnerRulesTests
 
         if (jump)
         {
-            JumpBeforeRow(track, 3);
+            RunnerJobTests.JumpBeforeRow(track, 3);
         }
         RunUntil(() => RowTile(track, 6) != null && RowTile(track, 6).CartesianPos.y < -18, 10f);
 

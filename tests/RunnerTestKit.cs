@@ -1,79 +1,25 @@
 using System;
-using System.IO;
-using System.Linq;
-using System.Reflection;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// What the runner tests share: a fresh data folder per test, finding scene objects by name, and
-/// reading private state the way the host's screen reads it.
+/// What the runner tests share beyond MainKit: scenes holding the runner game or the level editor,
+/// levels, the track's rows and results, and frames run until something happens.
 /// </summary>
 public static class RunnerTestKit
 {
-    private static string dataFolder;
-
-    /// <summary>
-    /// Points PlayerPrefs and saves at a new empty folder (PlayerPrefs reloads on a new path), so no
-    /// test sees another's settings; the previous test's folder goes.
-    /// </summary>
-    public static void FreshData()
-    {
-        if (dataFolder != null && Directory.Exists(dataFolder))
-        {
-            Directory.Delete(dataFolder, true);
-        }
-        dataFolder = Path.Combine(Path.GetTempPath(), "runner-tests-" + Guid.NewGuid().ToString("N"));
-        Application.persistentDataPath = dataFolder;
-    }
-
-    public static GameObject Find(string name)
-    {
-        foreach (GameObject root in SceneManager.GetActiveScene().GetRootGameObjects())
-        {
-            GameObject found = Find(root.transform, name);
-            if (found != null)
-            {
-                return found;
-            }
-        }
-        return null;
-    }
-
     public static T Find<T>(string name) where T : Component
     {
-        return Find(name).GetComponent<T>();
+        return MainKit.Find(name).GetComponent<T>();
     }
 
-    private static GameObject Find(Transform transform, string name)
+    /// <summary>The RunnerWorkbench scene in a fresh data folder, after its first frame; returns its level editor.</summary>
+    public static RunnerLevelEditor OpenWorkbench()
     {
-        if (transform.name == name)
-        {
-            return transform.gameObject;
-        }
-        foreach (Transform child in transform)
-        {
-            GameObject found = Find(child, name);
-            if (found != null)
-            {
-                return found;
-            }
-        }
-        return null;
-    }
-
-    public static T Field<T>(object target, string name)
-    {
-        for (Type type = target.GetType(); type != null; type = type.BaseType)
-        {
-            FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-            if (field != null)
-            {
-                return (T)field.GetValue(target);
-            }
-        }
-        throw new MissingFieldException(target.GetType().Name, name);
+        MainKit.FreshData();
+        EngineHost.LoadScene("RunnerWorkbench", RunnerScenes.BuildWorkbenchScene);
+        EngineHost.Step();
+        return Object.FindObjectOfType<RunnerLevelEditor>();
     }
 
     /// <summary>
@@ -130,7 +76,7 @@ public static class RunnerTestKit
     /// <summary>The track's tile of that level row in the lane x = 0, or null.</summary>
     public static Tile RowTile(TrackManager track, int row)
     {
-        foreach (Transform child in Field<Transform>(track, "_tilesRoot"))
+        foreach (Transform child in RunnerScenes.Field<Transform>(track, "_tilesRoot"))
         {
             Tile tile = child.GetComponent<Tile>();
             if (tile.levelRowIndex == row && tile.CartesianPos.x == 0)
@@ -159,23 +105,5 @@ public static class RunnerTestKit
     public static bool RunUntilScreenShows(string text, float maxSeconds)
     {
         return RunUntil(() => Time.frameCount % 10 != 0 ? false : ScreenPrinter.Print().Contains(text), maxSeconds);
-    }
-
-    /// <summary>Holds a key down for that many seconds of frames.</summary>
-    public static void Hold(KeyCode key, float seconds)
-    {
-        Input.HostSetKey(key, true);
-        EngineHost.Run(seconds);
-        Input.HostSetKey(key, false);
-        EngineHost.Step();
-    }
-
-    /// <summary>Presses a key for one frame.</summary>
-    public static void Press(KeyCode key)
-    {
-        Input.HostSetKey(key, true);
-        EngineHost.Step();
-        Input.HostSetKey(key, false);
-        EngineHost.Step();
     }
 }
