@@ -383,21 +383,21 @@ namespace DG.Tweening
         // Image, and TextMeshPro text, which is a Graphic here.
         public static TweenerCore<float> DOFade(this Graphic target, float endValue, float duration)
         {
-            return new TweenerCore<float>(target, () => target.color.a, x =>
-            {
-                Color c = target.color;
-                c.a = x;
-                target.color = c;
-            }, endValue, duration, DOTween.LerpFloat);
+            return FadeColor(target, () => target.color, c => target.color = c, endValue, duration);
         }
 
         public static TweenerCore<float> DOFade(this SpriteRenderer target, float endValue, float duration)
         {
-            return new TweenerCore<float>(target, () => target.color.a, x =>
+            return FadeColor(target, () => target.color, c => target.color = c, endValue, duration);
+        }
+
+        private static TweenerCore<float> FadeColor(object target, Func<Color> get, Action<Color> set, float endValue, float duration)
+        {
+            return new TweenerCore<float>(target, () => get().a, x =>
             {
-                Color c = target.color;
+                Color c = get();
                 c.a = x;
-                target.color = c;
+                set(c);
             }, endValue, duration, DOTween.LerpFloat);
         }
 
