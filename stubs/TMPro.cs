@@ -13,8 +13,6 @@ namespace TMPro
     public abstract class TMP_Text : Graphic
     {
         [SerializeField] private string m_text = "";
-        [SerializeField] private bool m_enableWordWrapping = true;
-        [SerializeField] private int m_maxVisibleCharacters = 99999;
 
         public string text
         {
@@ -22,18 +20,10 @@ namespace TMPro
             set => m_text = value ?? "";
         }
 
-        public bool enableWordWrapping
-        {
-            get => m_enableWordWrapping;
-            set => m_enableWordWrapping = value;
-        }
+        [field: SerializeField] public bool enableWordWrapping { get; set; } = true;
 
         // How many characters show, rich-text tags not counted (99999: all).
-        public int maxVisibleCharacters
-        {
-            get => m_maxVisibleCharacters;
-            set => m_maxVisibleCharacters = value;
-        }
+        [field: SerializeField] public int maxVisibleCharacters { get; set; } = 99999;
     }
 
     public class TextMeshProUGUI : TMP_Text

@@ -157,20 +157,12 @@ namespace UnityEngine
 
     public class Canvas : Behaviour
     {
-        [SerializeField] Camera m_WorldCamera;
-
-        public Camera worldCamera
-        {
-            get => m_WorldCamera;
-            set => m_WorldCamera = value;
-        }
+        [field: SerializeField] public Camera worldCamera { get; set; }
     }
 
     public class CanvasGroup : Behaviour
     {
         [SerializeField] float m_Alpha = 1f;
-        [SerializeField] bool m_Interactable = true;
-        [SerializeField] bool m_BlocksRaycasts = true;
 
         public float alpha
         {
@@ -178,35 +170,16 @@ namespace UnityEngine
             set => m_Alpha = Mathf.Clamp01(value);
         }
 
-        public bool interactable
-        {
-            get => m_Interactable;
-            set => m_Interactable = value;
-        }
+        [field: SerializeField] public bool interactable { get; set; } = true;
 
-        public bool blocksRaycasts
-        {
-            get => m_BlocksRaycasts;
-            set => m_BlocksRaycasts = value;
-        }
+        [field: SerializeField] public bool blocksRaycasts { get; set; } = true;
     }
 
     public class Renderer : Component
     {
-        [SerializeField] bool m_Enabled = true;
-        [SerializeField] Material m_Material;
+        [field: SerializeField] public bool enabled { get; set; } = true;
 
-        public bool enabled
-        {
-            get => m_Enabled;
-            set => m_Enabled = value;
-        }
-
-        public Material sharedMaterial
-        {
-            get => m_Material;
-            set => m_Material = value;
-        }
+        [field: SerializeField] public Material sharedMaterial { get; set; }
     }
 
     public class MeshRenderer : Renderer
@@ -215,20 +188,9 @@ namespace UnityEngine
 
     public class SpriteRenderer : Renderer
     {
-        [SerializeField] Sprite m_Sprite;
-        [SerializeField] Color m_Color = Color.white;
+        [field: SerializeField] public Sprite sprite { get; set; }
 
-        public Sprite sprite
-        {
-            get => m_Sprite;
-            set => m_Sprite = value;
-        }
-
-        public Color color
-        {
-            get => m_Color;
-            set => m_Color = value;
-        }
+        [field: SerializeField] public Color color { get; set; } = Color.white;
     }
 }
 

@@ -172,31 +172,14 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
-        [SerializeField] Sprite m_Sprite;
-        [SerializeField] float m_AlphaHitTestMinimumThreshold;
+        [field: SerializeField] public Sprite sprite { get; set; }
 
-        public Sprite sprite
-        {
-            get => m_Sprite;
-            set => m_Sprite = value;
-        }
-
-        public float alphaHitTestMinimumThreshold
-        {
-            get => m_AlphaHitTestMinimumThreshold;
-            set => m_AlphaHitTestMinimumThreshold = value;
-        }
+        [field: SerializeField] public float alphaHitTestMinimumThreshold { get; set; }
     }
 
     public class Selectable : Behaviour
     {
-        [SerializeField] bool m_Interactable = true;
-
-        public bool interactable
-        {
-            get => m_Interactable;
-            set => m_Interactable = value;
-        }
+        [field: SerializeField] public bool interactable { get; set; } = true;
     }
 
     public class Button : Selectable
@@ -233,20 +216,9 @@ namespace UnityEngine.UI
 
     public abstract class HorizontalOrVerticalLayoutGroup : Behaviour
     {
-        [SerializeField] RectOffset m_Padding = new RectOffset();
-        [SerializeField] float m_Spacing;
+        [field: SerializeField] public RectOffset padding { get; set; } = new RectOffset();
 
-        public RectOffset padding
-        {
-            get => m_Padding;
-            set => m_Padding = value;
-        }
-
-        public float spacing
-        {
-            get => m_Spacing;
-            set => m_Spacing = value;
-        }
+        [field: SerializeField] public float spacing { get; set; }
     }
 
     /// <summary>Its row takes the summed width of its active children, with spacing and padding.</summary>
