@@ -27,7 +27,17 @@ public static class Commands
             return ScreenPrinter.Print();
         }
         ScreenPrinter.MarkSounds();
-        string error = Execute(words[0].ToLowerInvariant(), words, line.Trim());
+        string error = null;
+        try
+        {
+            error = Execute(words[0].ToLowerInvariant(), words, line.Trim());
+        }
+        catch (Exception e)
+        {
+            // As the engine's event system does, an exception thrown by a control's handler is
+            // logged and play goes on.
+            Debug.LogException(e);
+        }
         if (error != null)
         {
             return "? " + error + "\n";

@@ -231,6 +231,7 @@ public static class RunnerScenes
         TMP_InputField speed = InputField("Vitesse", editorUI, "Vitesse", -400, 200);
         TMP_InputField ringsToWin = InputField("AnneauxPourGagner", editorUI, "Anneaux pour gagner", -400, 100);
         TMP_Dropdown tileType = Dropdown("TypeCase", editorUI, "Type de case", -400, 0);
+        tileType.Set("m_Value", (int)TileType.Safe1); // saved on the type the editor starts with
         TextMeshProUGUI dbIdText = Ui.Text("DBID", editorUI, "", 700, 400);
         TextMeshProUGUI rowsText = Ui.Text("Rangees", editorUI, "", 700, 340);
         TextMeshProUGUI timeEstText = Ui.Text("TempsEstime", editorUI, "", 700, 280);

@@ -25,6 +25,7 @@ public class RunnerGameManager : MonoBehaviour
     private GameObject runnerGameRoot;       // instantiated prefab
     private TrackManager runnerGameController;
     private RunnerLevelData _readyLevelData;
+    private int _loadedLevelID;
 
     [Header("DreamGear Music/SFX")]
     [SerializeField] public AudioClip minigameMusic;
@@ -68,15 +69,17 @@ public class RunnerGameManager : MonoBehaviour
     public void BootGame(int levelID = -1)
     {
         UpdatePlayerName();
-        // When the prefab is already loaded, it is reused: the level is reset and the "Try Again"
-        // trigger fires. No new load happens, and levelID and _readyLevelData are left unchanged
-        // on this path.
-        if (runnerGameRoot != null)
+        // When the prefab is already loaded with this level, it is reused: the level is reset and
+        // the "Try Again" trigger fires. A different level turns the loaded game off and loads
+        // fresh.
+        if (runnerGameRoot != null && levelID == _loadedLevelID)
         {
             runnerGameController.ResetGameToEmpty();
             animator.SetTrigger("Try Again");
             return;
         }
+        TurnOffGame();
+        _loadedLevelID = levelID;
 
         // Show our UI shell while loading
         gameObject.SetActive(true);

@@ -305,11 +305,14 @@ public class TrackManager : MonoBehaviour
         {
             Destroy(child.gameObject);
         }
+        // Destroyed objects go at the end of the frame; detached now, the next Update walks none.
+        projectilesRoot.DetachChildren();
 
         foreach (Transform child in tilesRoot)
         {
             Destroy(child.gameObject);
         }
+        tilesRoot.DetachChildren();
     }
 
     public IEnumerator FlickerCoroutine(int lane, float duration)

@@ -48,10 +48,19 @@ namespace Ink.Runtime
             ResetState();
         }
 
-        // The settled flow always stands on a line, on choices or at the end of a knot.
+        // Whether a line comes before the next choices or the end, looking past sets and diverts
+        // without running them.
         public bool canContinue
         {
-            get { return Current() != null && Current().Type == JTokenType.String; }
+            get
+            {
+                (string, int, string) at = (knot, index, argument);
+                while (Item(at) is JObject item && item["choices"] == null)
+                {
+                    at = Next(at, item);
+                }
+                return Item(at)?.Type == JTokenType.String;
+            }
         }
 
         public void ResetState()
@@ -64,7 +73,7 @@ namespace Ink.Runtime
             currentText = "";
             currentTags = new List<string>();
             Go(_knots.Properties().First().Name, null);
-            Settle();
+            SettleUnlessLineAhead();
         }
 
         public string Continue()
@@ -73,18 +82,19 @@ namespace Ink.Runtime
             {
                 throw new InvalidOperationException("The story cannot continue");
             }
+            Settle();
             string[] parts = (" " + (string)Current()).Split(" #");
             index++;
             currentText = Substitute(parts[0].Trim());
             currentTags = parts.Skip(1).Select(tag => tag.Trim()).Where(tag => tag.Length > 0).ToList();
-            Settle();
+            SettleUnlessLineAhead();
             return currentText;
         }
 
         public void ChooseChoiceIndex(int choiceIdx)
         {
             Go(currentChoices[choiceIdx].divert, null);
-            Settle();
+            SettleUnlessLineAhead();
         }
 
         public void ChoosePathString(string path, bool resetCallstack = true, params object[] arguments)
@@ -93,7 +103,7 @@ namespace Ink.Runtime
                 ? Convert.ToString(arguments[0], CultureInfo.InvariantCulture)
                 : null;
             Go(path, arg);
-            Settle();
+            SettleUnlessLineAhead();
         }
 
         // Runs the knot's sets only, "$0" standing for the first argument; the flow does not move.
@@ -143,8 +153,20 @@ namespace Ink.Runtime
 
         private JToken Current()
         {
-            JArray items = Knot(knot);
-            return index < items.Count ? items[index] : null;
+            return Item((knot, index, argument));
+        }
+
+        private JToken Item((string knot, int index, string argument) at)
+        {
+            JArray items = Knot(at.knot);
+            return at.index < items.Count ? items[at.index] : null;
+        }
+
+        // The position after a set or a divert; a divert taken enters its knot with no argument.
+        private static (string, int, string) Next((string knot, int index, string argument) at, JObject item)
+        {
+            bool taken = item["divert"] != null && (item["when"] == null || item["when"].ToString() == at.argument);
+            return taken ? ((string)item["divert"], 0, null) : (at.knot, at.index + 1, at.argument);
         }
 
         private void Go(string knotName, string knotArgument)
@@ -160,37 +182,39 @@ namespace Ink.Runtime
         internal void Settle()
         {
             currentChoices = new List<Choice>();
-            while (Current() is JObject item)
+            while (Current() is JObject item && item["choices"] == null)
             {
-                if (item["choices"] != null)
-                {
-                    foreach (JObject choice in (JArray)item["choices"])
-                    {
-                        currentChoices.Add(new Choice(Substitute((string)choice["text"]), currentChoices.Count,
-                            (string)choice["divert"]));
-                    }
-                    return;
-                }
-                if (item["set"] != null)
-                {
-                    index++;
-                    Assign((JObject)item["set"], null);
-                }
-                else if (item["divert"] != null)
-                {
-                    if (item["when"] == null || item["when"].ToString() == argument)
-                    {
-                        Go((string)item["divert"], null);
-                    }
-                    else
-                    {
-                        index++;
-                    }
-                }
-                else
+                if (item["set"] == null && item["divert"] == null)
                 {
                     throw new FormatException("Unknown story item in knot " + knot + ": " + item.ToString());
                 }
+                (knot, index, argument) = Next((knot, index, argument), item);
+                if (item["set"] != null)
+                {
+                    Assign((JObject)item["set"], null);
+                }
+            }
+            if (Current() is JObject choices)
+            {
+                foreach (JObject choice in (JArray)choices["choices"])
+                {
+                    currentChoices.Add(new Choice(Substitute((string)choice["text"]), currentChoices.Count,
+                        (string)choice["divert"]));
+                }
+            }
+        }
+
+        // Sets and diverts run in the Continue() that passes them: before a line, in the one that
+        // shows it; where only choices or the end follow, at once, so those are settled.
+        internal void SettleUnlessLineAhead()
+        {
+            if (canContinue)
+            {
+                currentChoices = new List<Choice>();
+            }
+            else
+            {
+                Settle();
             }
         }
 
@@ -305,7 +329,7 @@ namespace Ink.Runtime
             }
             _story.currentText = (string)saved["text"];
             _story.currentTags = saved["tags"].Select(tag => (string)tag).ToList();
-            _story.Settle();
+            _story.SettleUnlessLineAhead();
         }
     }
 

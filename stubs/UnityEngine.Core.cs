@@ -329,6 +329,11 @@ namespace UnityEngine
             EngineHost.Refresh(m_GameObject);
         }
 
+        public void DetachChildren()
+        {
+            foreach (Transform child in this) child.SetParent(null);
+        }
+
         internal void Detach()
         {
             if (m_Parent != null) m_Parent.m_Children.Remove(this);

@@ -54,6 +54,11 @@ public class MainJobTests
         Start("{ \"variables\": { \"IN_INTERROGATION\": false, \"POETRY_CURTAINS_ACTIVE\": false }, \"knots\": { \"Start\": [ \"Amy :: Dernière ligne.\" ] } }");
         See("« Dernière ligne. »", Run("wait 2"));
         See("ERREUR\u00A0: L’histoire ne peut pas se poursuivre et aucun choix de dialogue n’est disponible", Run("key Space", "wait 3"));
+
+        // A set between two lines takes effect as the second one shows: the curtains fall on B.
+        Start(Story(Line("Rouge :: Ligne A."), "{ \"set\": { \"POETRY_CURTAINS_ACTIVE\": true } }", Line("Rouge :: Ligne B.")));
+        NotSee("Image rideau", Run("wait 2"));
+        See("Image rideau", Run("key Space", "wait 2"));
     }
 
     [Fact]
@@ -199,7 +204,7 @@ public class MainJobTests
         See("Bouton « Valider » (inactif)", Run("type 1    ", "submit 1"));
         See("Comment t’appelles-tu ?", ScreenPrinter.Print());
 
-        See("« Sonic ? Ce nom est déjà pris par un passager. Un autre ? »", Run("type 1 Sonic", "click 2", "wait 3"));
+        See("« Chef de bord ? Ce nom est déjà pris par un passager. Un autre ? »", Run("type 1 Chef de bord", "click 2", "wait 3"));
         Run("click Continuer");
         See("« Allons, pas de grossièretés à bord ! Choisis un autre nom. »", Run("type 1 merde", "submit 1", "wait 3"));
         Run("click Continuer");

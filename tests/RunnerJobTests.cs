@@ -78,6 +78,13 @@ public class RunnerJobTests
 
         Assert.True(RunUntilScreenShows(resumedLine, 20f));
         Assert.DoesNotContain("Coureur :", ScreenPrinter.Print());
+
+        // After a loss, another level started plays its own level: level 5's input check.
+        if (knot == "Race_Start" && !play)
+        {
+            StoryManager.Instance.GoToKnot("Training_Start");
+            Assert.True(RunUntilScreenShows("Appuie sur Espace pour démarrer !", 3f));
+        }
     }
 
     [Fact]
@@ -125,6 +132,15 @@ public class RunnerJobTests
         RunnerLevelEditor editor = OpenWorkbench();
         Assert.Equal("RunnerWorkbench", SceneManager.GetActiveScene().name);
         Assert.Equal("DBID: 1", Find<TextMeshProUGUI>("DBID").text);
+
+        // Level 1 played dies on the spikes of the centre lane; played again, it runs alive.
+        Find<Toggle>("ModeEdition").isOn = false;
+        Assert.True(RunUntil(() => RunnerScenes.RunnerStatusLine()?.EndsWith("mort") == true, 10f));
+        Find<Toggle>("ModeEdition").isOn = true;
+        Find<Toggle>("ModeEdition").isOn = false;
+        EngineHost.Run(0.5f);
+        Assert.EndsWith("en vie", RunnerScenes.RunnerStatusLine());
+        Find<Toggle>("ModeEdition").isOn = true;
 
         Find<TMP_Dropdown>("ChoixNiveau").value = 1;
         EngineHost.Step();
