@@ -216,7 +216,7 @@ public class DialogView : MonoBehaviour
     /// </summary>
     void OnClickContinue()
     {
-        if (!GameManager.Instance.CanAdvanceStory())
+        if (!textAnimating && !GameManager.Instance.CanAdvanceStory())
         {
             return;
         }
@@ -393,26 +393,27 @@ public class DialogView : MonoBehaviour
     }
 
     /// <summary>
-    /// Each Hide call is gated on its awaiting flag because the Hide methods act on the stored
-    /// screen object directly. Name entry is also closed when only the screen object remains, since
-    /// its flag is cleared on submit while the screen can still exist.
+    /// Each Hide call is gated on its awaiting flag and its screen object because the Hide methods
+    /// act on the stored screen object directly; a screen still loading has none. Name entry is
+    /// also closed when only the screen object remains, since its flag is cleared on submit while
+    /// the screen can still exist.
     /// </summary>
     private void ResetAndClearChoices()
     {
         ClearChoices();
         
         // Bespoke screens
-        if (awaitingWhoDunnitChoices)
+        if (awaitingWhoDunnitChoices && whoDunnitScreenChoices != null)
         {
             HideWhoDunnitScreenChoices();
         }
 
-        if (awaitingLibraryChoices)
+        if (awaitingLibraryChoices && libraryMapScreenChoices != null)
         {
             HideLibraryMapScreenChoices();
         }
 
-        if (awaitingArcadeChoices)
+        if (awaitingArcadeChoices && arcadeScreenChoices != null)
         {
             HideArcadeScreenChoices();
         }
@@ -607,7 +608,10 @@ public class DialogView : MonoBehaviour
     
     public void CloseNameEntry() {
         Destroy(nameInputScreen);
-        Addressables.Release(NameInputScreenAsynchOperationHandle);
+        // Prepared but never shown, the name entry has no load to release.
+        if (NameInputScreenAsynchOperationHandle.IsValid()) {
+            Addressables.Release(NameInputScreenAsynchOperationHandle);
+        }
     }
     
     private void ShowNameEntryScreen()
@@ -772,8 +776,8 @@ public class DialogView : MonoBehaviour
     
     private void ShowLibraryMapScreenChoices()
     {
-        // Avoid double-instantiation weirdness
-        if (libraryMapScreenChoices != null)
+        // Avoid double-instantiation weirdness: the map may already be shown or still loading.
+        if (libraryMapScreenChoices != null || (LibraryMapScreenAsynchOperationHandle.IsValid() && !LibraryMapScreenAsynchOperationHandle.IsDone))
         {
             return;
         }

@@ -31,6 +31,7 @@ public class EnvironmentView : MonoBehaviour
     public ScreenShake screenShake;
 
     private string environmentKey = "";
+    private AsyncOperationHandle<GameObject> environmentHandle;
 
     [Header("UI")]
     [SerializeField] private TextMeshProUGUI roomNameText;
@@ -70,9 +71,11 @@ public class EnvironmentView : MonoBehaviour
         DialogView.Instance.ToggleClickInput(false);
         
         // Asking for the location already shown skips the loading screen and reload entirely.
-        if ((string)message["DestinationKey"] == environmentKey)
+        // The stored key carries the "Environments/" prefix, so the request is compared with it.
+        if ("Environments/" + (string)message["DestinationKey"] == environmentKey)
         {
             // Let dialogue progress
+            DialogView.Instance.ToggleClickInput(true);
             return;
         }
         
@@ -124,6 +127,7 @@ public class EnvironmentView : MonoBehaviour
         // First sibling draws the backdrop behind the UI children already under this transform.
         environment.transform.SetAsFirstSibling();
         environmentKey = assetKey;
+        environmentHandle = handleToCheck;
         // Every environment prefab must have a child named "Characters" with a CanvasGroup, or
         // this throws.
         characters = environment.transform.Find("Characters").GetComponent<CanvasGroup>();
@@ -385,9 +389,12 @@ public class EnvironmentView : MonoBehaviour
         if (fullEnvironment != null)
         {
             environmentKey = "";
-            // Both calls run on the backdrop object, and the runner game is always turned off with
-            // it.
-            Addressables.ReleaseInstance(fullEnvironment.gameObject);
+            // The backdrop was copied with Instantiate, so the handle it was loaded through is
+            // released and the copy destroyed; the runner game is always turned off with it.
+            if (environmentHandle.IsValid())
+            {
+                Addressables.Release(environmentHandle);
+            }
             Object.Destroy(fullEnvironment.gameObject);
             RunnerGameManager.Instance.TurnOffGame();
         }

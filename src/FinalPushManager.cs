@@ -167,8 +167,9 @@ public class FinalPushManager: MonoBehaviour
     private void UnloadGame(Dictionary<string, object> message)
     {
         // Runs from OnDestroy with null message and possibly no root yet; the handle check avoids
-        // releasing a handle that was never loaded.
+        // releasing a handle that was never loaded. The next start loads the game again.
         Destroy(runnerGameRoot);
+        initialized = false;
         
         //don't want to release a non valid handle.. :)
         if (RunnerGameAsynchOperationHandle.IsValid())

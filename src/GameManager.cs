@@ -35,6 +35,7 @@ public class GameManager : MonoBehaviour
     #region Addressable Screens
     
     [SerializeField] private Transform asyncScreensRoot;
+    private AsyncOperationHandle<GameObject> activeScreenHandle;
 
     #endregion 
     
@@ -202,6 +203,7 @@ public class GameManager : MonoBehaviour
                     // lines set it again for the new screen.
                     UnloadActiveScreen();
                     Instantiate(obj.Result, asyncScreensRoot);
+                    activeScreenHandle = obj;
                     isStoryProgressionPaused = true;
                     
                     // Showing a screen also closes any conversation and unloads the environment.
@@ -229,7 +231,11 @@ public class GameManager : MonoBehaviour
     {
         if (asyncScreensRoot.childCount > 0)
         {
-            Addressables.ReleaseInstance(asyncScreensRoot.GetChild(0).gameObject);
+            // The screen is a plain Instantiate copy, so the handle it was loaded through is released.
+            if (activeScreenHandle.IsValid())
+            {
+                Addressables.Release(activeScreenHandle);
+            }
             Destroy(asyncScreensRoot.GetChild(0).gameObject);
             isStoryProgressionPaused = false;
         }

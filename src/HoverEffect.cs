@@ -41,6 +41,15 @@ public class HoverEffect : MonoBehaviour
         }
     }
 
+    private void OnDestroy()
+    {
+        // The copy made in Start belongs to this image alone, so it goes with it.
+        if (_material != null)
+        {
+            Destroy(_material);
+        }
+    }
+
     public void ToggleEffectEnabled(bool flag)
     {
         _listenerActive = flag;

@@ -112,12 +112,14 @@ public static class InkParser
 
                 case "FadeInDialogAndHUD":
                     float fadeInHUDDuration = 0.2f;
-                    // TryParse overwrites the 0.2 default with 0 when the argument is empty or
-                    // unreadable.
-                    float.TryParse(functionText,
+                    // An empty or unreadable argument keeps the 0.2 default.
+                    if (!float.TryParse(functionText,
                     NumberStyles.Float,
                     CultureInfo.InvariantCulture,
-                    out fadeInHUDDuration);
+                    out fadeInHUDDuration))
+                    {
+                        fadeInHUDDuration = 0.2f;
+                    }
                     DialogView.Instance.FadeIn(fadeInHUDDuration, () =>
                     {
                         // Click input is enabled only after the dialog has fully faded in, so the
@@ -128,20 +130,25 @@ public static class InkParser
                     break;
 
                 case "FadeInHUD":
-                    fadeInHUDDuration = 0.2f;
-                    float.TryParse(functionText,
+                    if (!float.TryParse(functionText,
                     NumberStyles.Float,
                     CultureInfo.InvariantCulture,
-                    out fadeInHUDDuration);
+                    out fadeInHUDDuration))
+                    {
+                        fadeInHUDDuration = 0.2f;
+                    }
                     GameManager.Instance.ToggleHUD(true, fadeInHUDDuration);
                     break;
 
                 case "FadeOutDialogAndHUD":
                     float fadeOutHUDDuration = 0.2f;
-                    float.TryParse(functionText,
+                    if (!float.TryParse(functionText,
                     NumberStyles.Float,
                     CultureInfo.InvariantCulture,
-                    out fadeOutHUDDuration);
+                    out fadeOutHUDDuration))
+                    {
+                        fadeOutHUDDuration = 0.2f;
+                    }
                     // Clicks are disabled before the fade starts, so no input lands during the
                     // fade-out.
                     DialogView.Instance.ToggleClickInput(false);
@@ -151,11 +158,13 @@ public static class InkParser
                     break;
 
                 case "FadeOutHUD":
-                    fadeOutHUDDuration = 0.2f;
-                    float.TryParse(functionText,
+                    if (!float.TryParse(functionText,
                     NumberStyles.Float,
                     CultureInfo.InvariantCulture,
-                    out fadeOutHUDDuration);
+                    out fadeOutHUDDuration))
+                    {
+                        fadeOutHUDDuration = 0.2f;
+                    }
                     GameManager.Instance.ToggleHUD(false, fadeOutHUDDuration);
                     break;
 
@@ -254,14 +263,16 @@ public static class InkParser
                     break;
                 case "InitFinalPushMinigame":
                     canContinue = false;
-                    // The out parameter is always written, so the 17 default is replaced by 0
-                    // whenever the text does not parse. NumberStyles.Float accepts forms such as
-                    // "3.0" only if the value is integral.
+                    // Text that does not parse keeps the 17 default. NumberStyles.Float accepts
+                    // forms such as "3.0" only if the value is integral.
                     int providedLevelID = 17;
-                    int.TryParse(functionText.Trim(),
+                    if (!int.TryParse(functionText.Trim(),
                     NumberStyles.Float,
                     CultureInfo.InvariantCulture,
-                    out providedLevelID);
+                    out providedLevelID))
+                    {
+                        providedLevelID = 17;
+                    }
                     EventManager.TriggerEvent("InitFinalPushMinigame", new Dictionary<string, object> {
                         { "levelID", providedLevelID }
                     });
@@ -349,8 +360,7 @@ public static class InkParser
 
                 case "ScreenShake":
                     // "magnitude" uses the default duration. "magnitude, duration" shakes only
-                    // when the duration parses to 0 or more. An unreadable duration parses to 0,
-                    // which still passes that check.
+                    // when the duration parses to 0 or more; an unreadable duration skips the shake.
                     string[] shakeParams = functionText.Split(",");
                     float shakeMagnitude = 0.0f;
                     float.TryParse(shakeParams[0].Trim(),
@@ -360,11 +370,10 @@ public static class InkParser
                     if (shakeParams.Length == 2)
                     {
                         float shakeDuration = -1f;
-                        float.TryParse(shakeParams[1].Trim(),
+                        if (float.TryParse(shakeParams[1].Trim(),
                         NumberStyles.Float,
                         CultureInfo.InvariantCulture,
-                        out shakeDuration);
-                        if (shakeDuration >= 0.0f)
+                        out shakeDuration) && shakeDuration >= 0.0f)
                         {
                             GameManager.Instance.ScreenShake(shakeMagnitude, shakeDuration);
                         }
@@ -385,16 +394,19 @@ public static class InkParser
 
                 case "SetTrainChaseStartEnd":
                 // Expects "start, end" as fractions. For example "0.2, 0.8" sends start 0.2 and
-                // end 0.8. Unreadable values become 0.
+                // end 0.8; "0.2" alone keeps the end at 1. Unreadable values become 0.
                 string[] startEnd = functionText.Split(",");
                 float start = 0.0f;
                 float end = 1.0f;
                 float.TryParse(startEnd[0].Trim(), NumberStyles.Float,
                     CultureInfo.InvariantCulture,
                     out start);
-                float.TryParse(startEnd[1].Trim(), NumberStyles.Float,
-                    CultureInfo.InvariantCulture,
-                    out end);
+                if (startEnd.Length > 1)
+                {
+                    float.TryParse(startEnd[1].Trim(), NumberStyles.Float,
+                        CultureInfo.InvariantCulture,
+                        out end);
+                }
                     EventManager.TriggerEvent("SetTrainChaseStartEnd", new Dictionary<string, object> {
                         { "start", start },
                         { "end", end }

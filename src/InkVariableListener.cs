@@ -25,11 +25,12 @@ public class InkVariableListener : MonoBehaviour
     
     private void OnDisable()
     {
-        if (StoryManager.Instance != null)
+        if (StoryManager.Instance != null && StoryManager.Instance.story != null)
         {
             StoryManager.Instance.StopObservingVariable(_inkVariable, Evaluate);
         }
 
+        EventManager.StopListening("StoryInitialized", StartListening);
         EventManager.StopListening("LoadedSaveState", OnSaveStateLoaded);
     }
 

@@ -1,6 +1,7 @@
 /// <summary>
-/// Tile kind for opponents; levels place their Opponent tiles with the spike template.
+/// An opponent standing on the track: like spikes, it kills a player who meets it on the ground,
+/// and a jump clears it.
 /// </summary>
-public class OpponentTile : Tile
+public class OpponentTile : SpikeFloorTile
 {
 }

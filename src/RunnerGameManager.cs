@@ -134,8 +134,8 @@ public class RunnerGameManager : MonoBehaviour
         Time.timeScale = PlayerPrefs.GetFloat("MinigameSpeed", 1f);
 
         // This reads _readyLevelData, which only a fresh load sets and which is cleared once the
-        // level starts.
-        if (_readyLevelData.databaseID == 5)
+        // level starts. With no level data (an unknown ID) the track plays its built-in level.
+        if (_readyLevelData != null && _readyLevelData.databaseID == 5)
         {
             StartCoroutine(StartLevelWhenInputReady());
         }
@@ -181,6 +181,9 @@ public class RunnerGameManager : MonoBehaviour
         {
             case AsyncOperationStatus.Failed:
                 Debug.LogError("Failed to load runner game");
+                // TurnOffGame needs a root, so the failed load is released and the shell hidden here.
+                Addressables.Release(obj);
+                gameObject.SetActive(false);
                 break;
 
             case AsyncOperationStatus.Succeeded:

@@ -334,8 +334,9 @@ public class RunnerLevelEditor : MonoBehaviour
 	private void UpdateUI()
 	{
 		levelName.text = _levelData.name;
-		speed.text = _levelData.speed.ToString("N5");
-		ringsToWin.text = _levelData.ringsToWin.ToString("N0");
+		// Shown as the invariant parser above reads them back: no group separators, a dot.
+		speed.text = _levelData.speed.ToString("F5", CultureInfo.InvariantCulture);
+		ringsToWin.text = _levelData.ringsToWin.ToString("F0", CultureInfo.InvariantCulture);
 
 		dbIdText.text = $"DBID: {_levelData.databaseID}";
 		rowsText.text = $"Rows: {_levelData.TileData.GetLength(0)}";

@@ -148,7 +148,6 @@ public class SaveDataManager : MonoBehaviour
 			{
 				onClickLoad = () =>
 				{
-					EventManager.TriggerEvent("LoadedSaveState", null);
 					LoadFile(files[index]);
 				};
 			}

@@ -115,10 +115,10 @@ public class SaveFileView : MonoBehaviour
 		if (!string.IsNullOrEmpty(data.SaveTime))
 		{
 			_dateTime.text = data.SaveTime;
+			_dateTime.gameObject.SetActive(true);
 		}
 		else
 		{
-			// The date element is hidden here and never re-activated by this class.
 			_dateTime.gameObject.SetActive(false);
 		}
 

@@ -14,6 +14,7 @@ public class StageShowComic : StageShowImage {
     protected bool onScreen;
     protected float currFadeDuration = 0.3f;
     [SerializeField] protected Image[] images;
+    protected List<AsyncOperationHandle<Sprite>> panelHandles = new List<AsyncOperationHandle<Sprite>>();
 
     public override void ShowImage(string assetKey, bool overridePrefix = false, float fadeDuration = 0.3f) {
         if (!onScreen) {
@@ -35,6 +36,7 @@ public class StageShowComic : StageShowImage {
         DialogView.Instance.ToggleClickInput(false);
         // AssetKey is never set here, so GetState does not record comic panels.
         _asyncOperationHandle = Addressables.LoadAssetAsync<Sprite>(overridePrefix ? assetKey : "StageImages/" + assetKey);
+        panelHandles.Add(_asyncOperationHandle);
         _asyncOperationHandle.Completed += OnImageLoaded;
     }
 
@@ -60,6 +62,9 @@ public class StageShowComic : StageShowImage {
         }
         else {
             Debug.LogError("Asset load unsuccessful: " + handleToCheck.DebugName + " - " + handleToCheck.Status);
+            // A panel that fails to load still hands input back and lets the story go on.
+            DialogView.Instance.ToggleClickInput(true);
+            StoryManager.Instance.Continue();
         }
         isLoading = false;
     }
@@ -88,9 +93,8 @@ public class StageShowComic : StageShowImage {
 
     protected override void CloseView() {
         _canvasGroup.DOKill();
-        // Only slots that may have been used are reset. After a wrap, currIndex + 1 is capped at
-        // the array length.
-        for (int i = 0, count = Math.Min(currIndex+1, images.Length); i < count; i++) {
+        // Every slot is reset, since after a wrap currIndex no longer tells which slots were used.
+        for (int i = 0, count = images.Length; i < count; i++) {
             Image img = images[i];
             if (img != null) {
                 img.sprite = null;
@@ -100,10 +104,13 @@ public class StageShowComic : StageShowImage {
 
         currIndex = -1;
         onScreen = false;
-        // Only the last handle is kept, so earlier panel loads are not released here.
-        if (_asyncOperationHandle.IsValid()) {
-            Addressables.Release((_asyncOperationHandle));
+        // Every panel's load is released, not only the last one.
+        foreach (AsyncOperationHandle<Sprite> panelHandle in panelHandles) {
+            if (panelHandle.IsValid()) {
+                Addressables.Release(panelHandle);
+            }
         }
+        panelHandles.Clear();
         gameObject.SetActive(false);
     }
 }

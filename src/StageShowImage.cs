@@ -31,8 +31,13 @@ public class StageShowImage : MonoBehaviour {
         isLoading = true;
         DialogView.Instance.ToggleClickInput(false);
         string key = (overridePrefix ? assetKey : "StageImages/" + assetKey);
+        // A swap releases the image it replaces once the new one has loaded.
+        AsyncOperationHandle<Sprite> replacedHandle = _asyncOperationHandle;
         _asyncOperationHandle = Addressables.LoadAssetAsync<Sprite>(key);
         _asyncOperationHandle.Completed += OnImageLoaded;
+        if (replacedHandle.IsValid()) {
+            _asyncOperationHandle.Completed += loaded => Addressables.Release(replacedHandle);
+        }
         // The stored key includes the prefix, which is why a restore passes overridePrefix as
         // true.
         AssetKey = key;
@@ -72,6 +77,12 @@ public class StageShowImage : MonoBehaviour {
         }
         else {
             Debug.LogError("Asset load unsuccessful: " + handleToCheck.DebugName + " - " + handleToCheck.Status);
+            // An image that fails to load still hands input back and lets the story go on.
+            DialogView.Instance.ToggleClickInput(true);
+            if (!maintainState) {
+                StoryManager.Instance.Continue();
+            }
+            maintainState = false;
         }
         isLoading = false;
     }

@@ -100,7 +100,8 @@ public class StoryManager : MonoBehaviour
                 // next real line, skipping this line's tags.
                 if (text.Contains(">>>>")) // The line we received was actually a command that could affect other lines
                 {
-                    // If parse as command fails, then it is just text and we will print it normally
+                    // A false result means the command (or a callback it starts) continues the
+                    // story itself, so the line is not printed.
                     if (InkParser.ParseAsFunction(text))
                     {
                         Continue();
@@ -288,14 +289,14 @@ public class StoryManager : MonoBehaviour
                     if (p.Contains("from:")) from = p.Replace("from:", "").Trim();
                     else if (p.Contains("to:")) to = p.Replace("to:", "").Trim();
                     else if (p.Contains("move:")) character = p.Replace("move:", "").Trim();
-
-                    // Enter and move run once per token, so the last call sees all tokens parsed.
-                    if (string.IsNullOrWhiteSpace(character)) character = currentSpeaker;
-
-                    StageManager.Instance.EnterCharacter(character);
-                    StageManager.Instance.MoveCharacter(character, to, from);
-                    parsedTag = true;
                 }
+
+                // Enter and move run once, after every token is parsed.
+                if (string.IsNullOrWhiteSpace(character)) character = currentSpeaker;
+
+                StageManager.Instance.EnterCharacter(character);
+                StageManager.Instance.MoveCharacter(character, to, from);
+                parsedTag = true;
 
                 Debug.Log("move " + character + " to " + to + ", from " + from);
             }

@@ -203,8 +203,8 @@ public class TrackManager : MonoBehaviour
         }
         
         ringsToWin = Mathf.RoundToInt(_levelData.ringsToWin * PlayerPrefs.GetFloat("MinigameRingsRequired", 1f));
-        LoadLevelBG(_levelData);
         isFinalPush = finalPushLevel;
+        LoadLevelBG(_levelData);
         
         projectilesToSpawn = new List<QueuedProjectile>();
         
@@ -222,6 +222,8 @@ public class TrackManager : MonoBehaviour
                 }
             }
         }
+        // Queued by spawn time, so a projectile due earlier never waits behind an earlier row's.
+        projectilesToSpawn.Sort((a, b) => a.SpawnTime.CompareTo(b.SpawnTime));
         
         // Maps the level speed range 5..12 onto the run animation speed range 12..22. For example,
         // speed 8.5 gives 17.
@@ -368,10 +370,10 @@ public class TrackManager : MonoBehaviour
         debugCoordinates = new List<(Vector3, string)>();
 
         int projectileIndex = 0;
-        // Projectiles are released in list order. The loop only advances the index when the
-        // current entry's time has passed but it did not spawn, and that branch cannot be reached
-        // once the time has started, so in practice it stops at the first entry that is not due
-        // yet.
+        // Projectiles are released in list order, which is spawn-time order. The loop only
+        // advances the index when the current entry's time has passed but it did not spawn, and
+        // that branch cannot be reached once the time has started, so in practice it stops at the
+        // first entry that is not due yet.
         while(!_player.GetPlayerState().isDead && projectileIndex < projectilesToSpawn.Count){
             QueuedProjectile toSpawn = projectilesToSpawn[projectileIndex];
             // A levelStartTime of -1 means the level has not started, so nothing spawns until
@@ -646,7 +648,7 @@ public class TrackManager : MonoBehaviour
             case TileType.SpikeFloor:
                 return templateSpikeFloorTile;
             case TileType.Opponent:
-                return templateSpikeFloorTile;
+                return templateOpponentTile;
             case TileType.EmptyGap:
                 return templateGapTile;
             case TileType.FallingStar:

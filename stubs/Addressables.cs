@@ -202,13 +202,6 @@ namespace UnityEngine.AddressableAssets
             handle.Release();
         }
 
-        // Only instances made by Addressables.InstantiateAsync are Addressables' to release; the game
-        // makes none, so nothing is released here and the caller's own Destroy removes the object.
-        public static bool ReleaseInstance(GameObject instance)
-        {
-            return false;
-        }
-
         private static AsyncOperationHandle<TObject> Start<TObject>(LoadOperation<TObject> op, string key)
         {
             Hook();

@@ -51,6 +51,13 @@ namespace UnityEngine
             EngineHost.pendingDestroys.Add(obj);
         }
 
+        // An asset made at run time (a material copy) is gone at once.
+        public static void Destroy(Object obj)
+        {
+            if (obj is GameObject gameObject) Destroy(gameObject);
+            else if (!IsNull(obj)) obj.m_Destroyed = true;
+        }
+
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
 
         public static T[] FindObjectsOfType<T>() where T : Object

@@ -189,6 +189,12 @@ public class MainJobTests
         string talk = Run("click Knuckles", "wait 2");
         See("« Tu veux voir ma force ? »", talk);
         NotSee("Bouton « Amy »", talk);
+
+        // A move to the room already shown is not reloaded; a click goes on.
+        Start("{ \"variables\": { \"PLAYER_NAME\": \"Alex\", \"IN_INTERROGATION\": false, \"POETRY_CURTAINS_ACTIVE\": false, \"PASSAGE_OUVERT\": false }, "
+              + "\"knots\": { \"Start\": [ \">>>>ChangeEnvironment(Library)\" ], \"Library\": [ \"Amy :: Un.\", \">>>>ChangeEnvironment(Library)\", \"Amy :: Deux.\" ] } }");
+        Run("wait 2", "click Continuer");
+        See("« Deux. »", Click("Continuer"));
     }
 
     [Fact]
@@ -339,6 +345,19 @@ public class MainJobTests
         See("« Qui est le voleur ? »", suspects);
         See("« Bien vu ! Il s’enfuit vers la locomotive. »", Run("click Le chef de bord", "wait 2"));
         NotSee("Qui est le voleur ?", ScreenPrinter.Print());
+
+        // A new game started while the arcade picker is announced but not loaded starts all the same.
+        Start("{ \"variables\": { \"PLAYER_NAME\": \"Alex\", \"IN_INTERROGATION\": false, \"POETRY_CURTAINS_ACTIVE\": false }, \"knots\": { "
+              + "\"Start\": [ \">>>>ShowArcadeScreenChoices\", \">>>>MoveToScreen(TitleScreen)\" ], \"Name_Entry\": [ \"Amy :: Bienvenue.\" ] } }");
+        See("« Bienvenue. »", Run("click Nouvelle partie", "wait 2"));
+
+        // Choices right after the map is announced load it once; taking one leaves no map behind.
+        Start("{ \"variables\": { \"PLAYER_NAME\": \"Alex\", \"IN_INTERROGATION\": false, \"POETRY_CURTAINS_ACTIVE\": false }, \"knots\": { "
+              + "\"Start\": [ \">>>>ShowLibraryMapScreenChoices\", { \"choices\": [ { \"text\": \"Étagère nord\", \"divert\": \"Map\" }, { \"text\": \"Bureau\", \"divert\": \"Map\" } ] } ], "
+              + "\"Map\": [ \">>>>HideLibraryMapScreenChoices\", \"Amy :: Fin.\" ] } }");
+        See("« Plan de la bibliothèque »", Run("wait 1"));
+        See("« Fin. »", Run("click Bureau", "wait 1"));
+        NotSee("Plan de la bibliothèque", ScreenPrinter.Print());
     }
 
     [Fact]

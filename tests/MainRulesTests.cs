@@ -12,6 +12,7 @@ public class NameRulesTests
 {
     [Theory]
     [InlineData("  Big Al", "« Enchanté, Big Al !")]
+    [InlineData("Cassandra", "« Enchanté, Cassandra !")]
     [InlineData("Chef de bord", "« Chef de bord ? Ce nom est déjà pris")]
     [InlineData("sal0pe", "pas de grossièretés")]
     public void ANameTakesTheBranchItsChecksGiveIt(string name, string line)
@@ -95,6 +96,9 @@ public class InkParserArgumentTests
     [InlineData(">>>>StageShowImage(plafond, lustre)", 0)]
     [InlineData(">>>>StageShowImage(carnet)", 1.5)]
     [InlineData(">>>>StageShowImage(closeup, carnet, 0.5)", 1.5)]
+    [InlineData(">>>>StageShowImage(introuvable)", 0)]
+    [InlineData(">>>>StageShowImage(comic, introuvable)", 0)]
+    [InlineData(">>>>SetTrainChaseStartEnd(0.5)", 0)]
     public void ACommandGoesOnToTheNextLineOnceItIsDone(string command, double seconds)
     {
         Start(Story(Line("Amy :: Avant."), Line(command), Line("Amy :: Après.")));
@@ -114,13 +118,27 @@ public class InkParserArgumentTests
         ScreenShake shake = GameManager.Instance.currentEnvironment.screenShake;
         Run("wait 1", "click Continuer");
         Assert.Equal((5f, 0f), (shake.shake_intensity, shake.shake_decay));
+        // An unreadable decay skips the shake.
         Run("click Continuer");
-        Assert.Equal((6f, 0f), (shake.shake_intensity, shake.shake_decay));
+        Assert.Equal((5f, 0f), (shake.shake_intensity, shake.shake_decay));
         Run("click Continuer");
         Assert.Equal(2f, shake.shake_decay);
         Assert.InRange(shake.shake_intensity, 2.9f, 3.1f);
         Run("click Continuer");
         Assert.InRange(shake.shake_intensity, 1.9f, 2.1f);
+    }
+
+    [Fact]
+    public void AComicClosedAfterMorePanelsThanSlotsLeavesNoneBehind()
+    {
+        Start(Story(Line("Amy :: Un."), Line(">>>>StageShowImage(comic, bd_1)"), Line(">>>>StageShowImage(comic, bd_2)"),
+            Line(">>>>StageShowImage(comic, carnet)"), Line(">>>>StageShowImage(comic, bd_1)"), Line(">>>>StageHideImage(comic)"),
+            Line("Amy :: Deux."), Line(">>>>StageShowImage(comic, bd_1)"), Line("Amy :: Trois.")));
+        See("« Deux. »", Run("wait 1", "click Continuer", "wait 3"));
+        string comic = Run("click Continuer", "wait 2");
+        See("Image bd_1", comic);
+        NotSee("bd_2", comic);
+        NotSee("carnet", comic);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using TMPro;
 using UnityEngine;
@@ -124,6 +125,10 @@ public class RunnerJobTests
         Commands.Run("key Space");
         Assert.Null(Object.FindObjectOfType<TrackManager>());
         Assert.DoesNotContain("Coureur :", ScreenPrinter.Print());
+
+        // A final push started again after the unload loads the game again.
+        GameManager.Instance.StartFinalPushMinigame(17, "Final_Push_Won");
+        Assert.True(RunUntil(() => Object.FindObjectOfType<TrackManager>() != null, 3f));
     }
 
     [Fact]
@@ -147,10 +152,14 @@ public class RunnerJobTests
         Assert.Equal("DBID: 5", Find<TextMeshProUGUI>("DBID").text);
         Assert.Equal("Entraînement", Find<TMP_InputField>("NomNiveau").text);
 
-        // A ring on row 0 of the left lane, a bouncing ball on row 1 of the centre lane.
+        // A ring on row 0 of the left lane, a bouncing ball on row 1 of the centre lane, an
+        // opponent on row 2 of the left lane.
         Find<TMP_Dropdown>("TypeCase").value = (int)TileType.Ring;
         RunnerScenes.ClickEditorTile(0, 0);
         RunnerScenes.ClickEditorTile(1, 1, shift: true);
+        Find<TMP_Dropdown>("TypeCase").value = (int)TileType.Opponent;
+        RunnerScenes.ClickEditorTile(2, 0);
+        Assert.Contains("Case « 2,0 OpponentTile »", ScreenPrinter.Print());
         Find<Button>("AjouterRangee").onClick.Invoke();
         Find<Button>("AjouterVoie").onClick.Invoke();
         EngineHost.Step();
@@ -178,5 +187,20 @@ public class RunnerJobTests
         Assert.Equal((int)ProjectileType.BouncingBall, saved.ProjectileData[1, 1]);
         Assert.Equal("Entraînement", db.GetlevelByID(5).name);
         Assert.Contains("[18] Mon niveau", Find<TMP_Dropdown>("ChoixNiveau").options.Select(option => option.text));
+
+        // On a French locale too, the speed shows as it reads back: an edit of it changes the level.
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+        try
+        {
+            editor = OpenWorkbench();
+            TMP_InputField speed = Find<TMP_InputField>("Vitesse");
+            speed.text = "9" + speed.text.Substring(1);
+            Assert.Equal(9f, Field<RunnerLevelData>(editor, "_levelData").speed);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 }

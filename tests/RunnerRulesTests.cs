@@ -35,16 +35,18 @@ public class RunnerRulesTests
     }
 
     [Fact]
-    public void ProjectilesLeaveTheQueueInGridOrder()
+    public void ProjectilesLeaveTheQueueWhenTheyAreDue()
     {
         FreshData();
-        // The shooting star on row 32 is due at 1.53 s, but waits behind the ball on row 30, due at 2 s.
+        // The shooting star on row 32 is due at 1.53 s, before the ball on row 30, due at 2 s.
         int[,] projectiles = (new int[36, 3]).With(30, 0, (int)ProjectileType.BouncingBall).With(32, 2, (int)ProjectileType.ShootingStar);
         TrackManager track = OpenTrack(Level(Speed, 0, Grid(36), projectiles));
         Transform root = Field<Transform>(track, "projectilesRoot");
 
         Assert.True(RunUntil(() => root.childCount > 0, 10f));
-        Assert.Equal(2, root.childCount);
+        Assert.Equal(ProjectileType.ShootingStar, root.GetChild(0).GetComponent<Projectile>().ProjectileType);
+        Assert.InRange(Time.time - Field<float>(track, "levelStartTime"), 1.5f, 1.55f);
+        Assert.True(RunUntil(() => root.childCount > 1, 1f));
         Assert.InRange(Time.time - Field<float>(track, "levelStartTime"), 2f, 2f + 1.5f / 60f);
     }
 
@@ -156,6 +158,15 @@ public class RunnerRulesTests
         Assert.Contains("anneaux 0/2", RunnerScenes.RunnerStatusLine());
         Assert.True(RunUntil(() => result() != null, 12f));
         Assert.True(result());
+    }
+
+    // A level the database lacks boots all the same, on the track's built-in level.
+    [Fact]
+    public void ADreamGearRunOfAnUnknownLevelPlaysTheBuiltInLevel()
+    {
+        Start(Story(Line(">>>>StartMinigame(99, End)")));
+        TrackManager track = RunnerJobTests.RunningTrack();
+        Assert.True(RunUntil(() => Field<float>(track, "levelStartTime") > 0, 5f));
     }
 
     // After a loss the shell keeps the loaded game: the next start resets it and plays the "Try Again"
