@@ -1,6 +1,6 @@
 // Stands in for inkle's ink runtime (Ink.Runtime). It does not read compiled ink: it is a plain
-// interpreter of the small JSON story format of DESIGN.md section 2 ("Story format of the ink
-// stand-in"), with only the members the game's scripts call.
+// interpreter of the small JSON story format the README describes, with only the members the
+// game's scripts call.
 //
 // { "variables": { "NAME": value, ... },            value: string, bool, number or {"list": [...]}
 //   "knots": { "Knot": [ item, ... ], ... } }        the story starts at the first knot

@@ -4,13 +4,13 @@ using Xunit;
 using static MainKit;
 
 /// <summary>
-/// One test a job of DESIGN.md section 6 (1 to 11 and 15), each playing the host's main scene as
-/// a player does and reading what the screen shows or the game stores.
+/// One test a job of the main scene, each playing the host's main scene as a player does and
+/// reading what the screen shows or the game stores.
 /// </summary>
 public class MainJobTests
 {
     [Fact]
-    public void Job01_TheStoryOpensOnTheTitleScreenAndNewGameStartsAGame()
+    public void TheStoryOpensOnTheTitleScreenAndNewGameStartsAGame()
     {
         string title = Start();
         See("« Le Train des Rêves »", title);
@@ -25,7 +25,7 @@ public class MainJobTests
     }
 
     [Fact]
-    public void Job02_DialogueShowsNamesAndSubstitutionsAnimatesTextAndGoesOnWithClickOrSpace()
+    public void DialogueShowsNamesAndSubstitutionsAnimatesTextAndGoesOnWithClickOrSpace()
     {
         Start();
         Click("Nouvelle partie");
@@ -62,7 +62,7 @@ public class MainJobTests
     }
 
     [Fact]
-    public void Job03_ChoicesShowTheirTypeAndWidthAnInventoryChoiceOpensTheInventoryAndManyChoicesWrap()
+    public void ChoicesShowTheirTypeAndWidthAnInventoryChoiceOpensTheInventoryAndManyChoicesWrap()
     {
         LibraryRoom();
         Click("Amy");
@@ -95,7 +95,7 @@ public class MainJobTests
     }
 
     [Fact]
-    public void Job04_TagsDirectTheStage()
+    public void TagsDirectTheStage()
     {
         ToLibrary();
         // stage:knuckles_right, face:knuckles_left
@@ -123,7 +123,7 @@ public class MainJobTests
     }
 
     [Fact]
-    public void Job05_ScriptCommandsRunAndAnUnknownOneWarnsAndGoesOn()
+    public void ScriptCommandsRunAndAnUnknownOneWarnsAndGoesOn()
     {
         LibraryRoom();
         Click("Knuckles");
@@ -164,7 +164,7 @@ public class MainJobTests
     }
 
     [Fact]
-    public void Job06_EnvironmentsLoadWithTheirEstablishingShotPanAndLetThePlayerTalkToTheirCharacters()
+    public void EnvironmentsLoadWithTheirEstablishingShotPanAndLetThePlayerTalkToTheirCharacters()
     {
         NewGame();
         Run("click Continuer", "wait 2", "click Continuer");
@@ -198,7 +198,7 @@ public class MainJobTests
     }
 
     [Fact]
-    public void Job07_TheNameEntryRefusesBlankAndTakesTheValidTakenAndRudeBranches()
+    public void TheNameEntryRefusesBlankAndTakesTheValidTakenAndRudeBranches()
     {
         Start();
         Click("Nouvelle partie");
@@ -220,7 +220,7 @@ public class MainJobTests
     }
 
     [Fact]
-    public void Job08_ASaveInALaterRunLoadsAtTheSameLine()
+    public void ASaveInALaterRunLoadsAtTheSameLine()
     {
         LibraryRoom();
         Click("Amy");
@@ -253,7 +253,7 @@ public class MainJobTests
     }
 
     [Fact]
-    public void Job09_SettingsStepWithinBoundsLastBetweenRunsAndTheRunnerObeysThem()
+    public void SettingsStepWithinBoundsLastBetweenRunsAndTheRunnerObeysThem()
     {
         Start();
         string settings = Click("Paramètres");
@@ -287,7 +287,7 @@ public class MainJobTests
     }
 
     [Fact]
-    public void Job10_TheInventoryShowsItsItemsAndInkListenersFollowTheStory()
+    public void TheInventoryShowsItsItemsAndInkListenersFollowTheStory()
     {
         string room = LibraryRoom();
         See("Bouton « Inventaire »", room);
@@ -317,7 +317,7 @@ public class MainJobTests
     }
 
     [Fact]
-    public void Job11_BespokeScreensPickTheirInkChoiceAndGlowOnHover()
+    public void BespokeScreensPickTheirInkChoiceAndGlowOnHover()
     {
         LibraryRoom();
         Run("click Borne d’arcade", "wait 2");
@@ -361,7 +361,7 @@ public class MainJobTests
     }
 
     [Fact]
-    public void Job15_SmallComponentsDoTheirPartInTheScene()
+    public void SmallComponentsDoTheirPartInTheScene()
     {
         // DebugGameObject hides the title screen's developer shortcut.
         string title = Start();
@@ -372,7 +372,7 @@ public class MainJobTests
         string credits = Click("Crédits");
         See("« Le Train des Rêves — une enquête à bord.", credits);
         NotSee("Le Train des Rêves — une enquête", Click("Fermer"));
-        // HoverEffect: Job11's pickers glow under the pointer.
+        // HoverEffect: the bespoke screens' pickers glow under the pointer.
     }
 
     /// <summary>An ink list holding these items, as the story's "Inventory" does.</summary>

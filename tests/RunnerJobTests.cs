@@ -11,7 +11,7 @@ using static RunnerScenes;
 using static RunnerTestKit;
 
 /// <summary>
-/// Jobs 12 to 14, each run from the host's scenes as a player or a level designer runs them:
+/// The runner's jobs, each run from the host's scenes as a player or a level designer runs them:
 /// the DreamGear runner, the final push, the RunnerWorkbench level editor.
 /// </summary>
 public class RunnerJobTests
