@@ -311,38 +311,38 @@ public class EnvironmentView : MonoBehaviour
     //Call this on the Pan Left Button
     public void PanLeft()
     {
-        float panLeftX = -frameBleed;
+        float leftEdgeX = -frameBleed;
         // One press moves by maxPanPercent of the frame width, capped at the left edge.
-        float panRightX = fullEnvironment.anchoredPosition.x + frameRect.rect.width * maxPanPercent;
-        if (panRightX > panLeftX)
+        float targetX = fullEnvironment.anchoredPosition.x + frameRect.rect.width * maxPanPercent;
+        if (targetX > leftEdgeX)
         {
-            panRightX = panLeftX;
+            targetX = leftEdgeX;
         }
 
         // Crossing the starting offset stops at it, so the original view can always be reached
         // again.
-        if (fullEnvironment.anchoredPosition.x < originalPanX && panRightX > originalPanX)
+        if (fullEnvironment.anchoredPosition.x < originalPanX && targetX > originalPanX)
         {
-            panRightX = originalPanX;
+            targetX = originalPanX;
         }
-        DoPan(panRightX);
+        DoPan(targetX);
     }
 
     //Call this on the Pan Right Button
     public void PanRight()
     {
-        float panLeftX = -fullEnvironment.rect.width + frameRect.rect.width + frameBleed;
+        float rightEdgeX = -fullEnvironment.rect.width + frameRect.rect.width + frameBleed;
         // Mirror of PanLeft: moves by maxPanPercent of the frame width, capped at the right edge.
-        float panRightX = fullEnvironment.anchoredPosition.x - frameRect.rect.width * maxPanPercent;
-        if (panRightX < panLeftX)
+        float targetX = fullEnvironment.anchoredPosition.x - frameRect.rect.width * maxPanPercent;
+        if (targetX < rightEdgeX)
         {
-            panRightX = panLeftX;
+            targetX = rightEdgeX;
         }
-        if (fullEnvironment.anchoredPosition.x > originalPanX && panRightX < originalPanX)
+        if (fullEnvironment.anchoredPosition.x > originalPanX && targetX < originalPanX)
         {
-            panRightX = originalPanX;
+            targetX = originalPanX;
         }
-        DoPan(panRightX);
+        DoPan(targetX);
     }
     void DoPan(float targetX)
     {

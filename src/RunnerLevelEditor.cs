@@ -293,14 +293,14 @@ public class RunnerLevelEditor : MonoBehaviour
 			{
 				Debug.Log($"We'll now destroy it and replace it with a {selectedTileType}");
 
-				Tile togo = CreateTileAt(selectedTileType, lane, row, tileCol);
+				Tile replacementTile = CreateTileAt(selectedTileType, lane, row, tileCol);
 				// The projectile carries over to the replacement tile so changing the tile type
 				// does not drop it.
-				togo.GetComponent<EditorTile>().SetProjectile(tileEditor.tileProjectile);
-				zSortTile(togo);
+				replacementTile.GetComponent<EditorTile>().SetProjectile(tileEditor.tileProjectile);
+				zSortTile(replacementTile);
 
 				_levelData.SetTileValueAtIndex(row, lane, (int)selectedTileType);
-				levelTileObjects[row, lane] = togo;
+				levelTileObjects[row, lane] = replacementTile;
 				// The clicked tile is destroyed last, after its projectile reference and grid slot
 				// have been moved to the new tile.
 				Destroy(newTile.gameObject);
@@ -466,11 +466,11 @@ public class RunnerLevelEditor : MonoBehaviour
 
 	#region UTIL
 
-	private Vector2 CartesianToIso(Vector2 cartesan)
+	private Vector2 CartesianToIso(Vector2 cartesian)
 	{
 		// Cartesian (x, y) maps to iso (y - x, (x + y) / 2); (0, 1) becomes (1, 0.5).
 		// IsoToCartesian below is its inverse.
-		return new Vector2(cartesan.y - cartesan.x, (cartesan.x + cartesan.y) / 2);
+		return new Vector2(cartesian.y - cartesian.x, (cartesian.x + cartesian.y) / 2);
 	}
 
 	private Vector2 IsoToCartesian(Vector2 iso)
@@ -518,13 +518,13 @@ public class RunnerLevelEditor : MonoBehaviour
 	private float zSortWorldPoint(Vector3 pointIn)
 	{
 		Vector3 root = levelRoot.position;
-		float maxDepth = root.y;
-		float minDepth = root.y - 14;
+		float maxY = root.y;
+		float minY = root.y - 14;
 
-		float oldMax = 1f;
-		float oldMin = 0f;
+		float maxDepth = 1f;
+		float minDepth = 0f;
 
-		return MathUtils.Map(pointIn.y, minDepth, maxDepth, oldMin, oldMax);
+		return MathUtils.Map(pointIn.y, minY, maxY, minDepth, maxDepth);
 	}
 
 	#endregion

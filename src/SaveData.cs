@@ -4,7 +4,6 @@ using System.IO;
 using System.Collections.Generic;
 using Ink.Runtime;
 using TMPro;
-using GameStateData = GameManager.GameState;
 using System.Globalization;
 using Newtonsoft.Json.Linq;
 
@@ -14,7 +13,7 @@ public class SaveData
 	public string SaveTime;
 	public string StoryState;
 	public StageManager.State StageStage;
-	public GameStateData GameState;
+	public GameManager.GameState GameState;
 	public string AudioState;
 	public DialogView.DialogState DialogState;
 }

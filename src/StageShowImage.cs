@@ -20,10 +20,10 @@ public class StageShowImage : MonoBehaviour {
         this.fadeDuration = fadeDuration;
         // A view that is already visible keeps alpha 1, so swapping images skips the fade-in and
         // continues once the load finishes.
-        bool tempIsActive = gameObject.activeSelf;
+        bool wasActive = gameObject.activeSelf;
         gameObject.SetActive(true);
         _canvasGroup = this.GetOrAddComponent<CanvasGroup>();
-        _canvasGroup.alpha = tempIsActive ? 1 : 0;
+        _canvasGroup.alpha = wasActive ? 1 : 0;
         LoadImage(assetKey, overridePrefix);
     }
 

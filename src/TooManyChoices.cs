@@ -25,38 +25,38 @@ public class TooManyChoices : MonoBehaviour
         _onClickAction = onClickAction;
         ClearChoices();
 
-        // buttonsInLayout counts rows, starting at 1 for this one.
-        RectTransform selectedTemplate = Instantiate(horizontalLayoutTemplate, layoutParent);
+        // rowsInLayout counts rows, starting at 1 for this one.
+        RectTransform currentRow = Instantiate(horizontalLayoutTemplate, layoutParent);
 
         List<Choice> currentChoices = StoryManager.Instance.story.currentChoices;
 
-        int buttonsInLayout = 1;
+        int rowsInLayout = 1;
         foreach (var choice in currentChoices)
         {
-            var button = Instantiate(choiceTemplate, selectedTemplate);
+            var button = Instantiate(choiceTemplate, currentRow);
             button.Initialize(choice.text.Trim(), () => OnClickChoiceButton(choice));
 
             //Handle Size of movement button
             LayoutRebuilder.ForceRebuildLayoutImmediate(layoutParent);
             // With more than 13 choices the first row closes 180 units early, leaving room in that
             // row.
-            if (selectedTemplate.rect.width < layoutParent.rect.width && !(buttonsInLayout==1 && currentChoices.Count > 13 && selectedTemplate.rect.width>=layoutParent.rect.width-180)) // If the button still fits in this row
+            if (currentRow.rect.width < layoutParent.rect.width && !(rowsInLayout==1 && currentChoices.Count > 13 && currentRow.rect.width>=layoutParent.rect.width-180)) // If the button still fits in this row
             {
                 continue;
             }
             
             // Create a new layout horizontal group, and move the button to this one
-            selectedTemplate = Instantiate(horizontalLayoutTemplate, layoutParent);
+            currentRow = Instantiate(horizontalLayoutTemplate, layoutParent);
             // The overflowing button moves into the fresh row, which therefore always holds at
             // least one button.
-            button.transform.SetParent(selectedTemplate);
-            buttonsInLayout++;
+            button.transform.SetParent(currentRow);
+            rowsInLayout++;
         }
 
         // Handle choices Layout
         VerticalLayoutGroup choicesLayoutGroup = layoutParent.GetComponent<VerticalLayoutGroup>();
         // More than six rows tighten padding and spacing to fit the panel.
-        if (buttonsInLayout > 6)
+        if (rowsInLayout > 6)
         {
             choicesLayoutGroup.padding = new RectOffset(0, 0, -40, 0);
             choicesLayoutGroup.spacing = 8;

@@ -922,11 +922,11 @@ public class TrackManager : MonoBehaviour
         EventManager.TriggerEvent("MinigameFinished", new Dictionary<string, object>(){{"playerWon", false}});
     }
 
-    Vector2 CartesianToIso(Vector2 cartesan)
+    Vector2 CartesianToIso(Vector2 cartesian)
     {
         // Converts lane/row coordinates to screen space: x is row minus lane, and y is their mean.
         // For example, (-1, 2) becomes (3, 0.5).
-        return new Vector2(cartesan.y - cartesan.x, (cartesan.x + cartesan.y) / 2f);
+        return new Vector2(cartesian.y - cartesian.x, (cartesian.x + cartesian.y) / 2f);
     }
 
     void zSortTile(Tile tile)
@@ -945,14 +945,14 @@ public class TrackManager : MonoBehaviour
 
     float zSortWorldPoint(Vector3 pointIn)
     {
-        float smallVal = 0;
-        float largeVal = 1;
-        float smallInput = this.transform.position.y;
-        float largeInput = destoyPoint.position.y;
+        float minDepth = 0;
+        float maxDepth = 1;
+        float trackY = this.transform.position.y;
+        float destroyPointY = destoyPoint.position.y;
 
         // Depth comes from screen height. A point at this object's y gets z = 1 and a point at the
         // destroy point's y gets z = 0, so objects lower on screen draw in front.
-        return MathUtils.Map(pointIn.y, largeInput, smallInput, smallVal, largeVal);
+        return MathUtils.Map(pointIn.y, destroyPointY, trackY, minDepth, maxDepth);
     }
 
     private void OnDrawGizmos()
