@@ -583,8 +583,6 @@ public class DialogView : MonoBehaviour
                     
                     // Fade in
                     prefab.GetComponent<CanvasGroup>().DOFade(1, 0.3f).SetEase(Ease.Linear).From(0);
-
-                    ArcadeScreen script = prefab.GetComponent<ArcadeScreen>();
                     return;
                 }
                 break;
@@ -804,8 +802,6 @@ public class DialogView : MonoBehaviour
 
                     // Fade in
                     prefab.GetComponent<CanvasGroup>().DOFade(1, 0.3f).SetEase(Ease.Linear).From(0);
-                    
-                    LibraryMapScreen script = prefab.GetComponent<LibraryMapScreen>();
                     return;
                 }
                 break;

@@ -135,11 +135,10 @@ public class NameEntryScreen : MonoBehaviour
         InputResponse response = InputResponse.ValidName;
         
         //Check for unique names
-        string nameLowered = _inputField.text;
         // Both checks use this lowered, space-free copy. The stored name keeps the player's
         // original casing and inner spaces. For example, "Big Al" is checked as "bigal" but stored
         // as "Big Al".
-        nameLowered = nameLowered.ToLower().Replace(" ", "");
+        string nameLowered = _inputField.text.ToLower().Replace(" ", "");
 
         
         if (existingCharacters.Contains(nameLowered))

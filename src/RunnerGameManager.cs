@@ -192,8 +192,7 @@ public class RunnerGameManager : MonoBehaviour
                 if (obj.Result != null)
                 {
                     // instantiate prefab
-                    GameObject newGame = Instantiate(obj.Result);
-                    runnerGameRoot = newGame;
+                    runnerGameRoot = Instantiate(obj.Result);
 
                     // fetch the TrackManager in children
                     runnerGameController = runnerGameRoot.GetComponentInChildren<TrackManager>();

@@ -89,12 +89,9 @@ public class RunnerLevelEditor : MonoBehaviour
 
 		editMode.onValueChanged.AddListener((t => OnEditModeToggled(editMode)));
 
-		int tileCount = 0;
-
 		var tileTypeDropdownOptions = new List<TMP_Dropdown.OptionData>();
 		foreach (TileType type in Enum.GetValues(typeof(TileType)))
 		{
-			tileCount++;
 			TMP_Dropdown.OptionData optionData = new TMP_Dropdown.OptionData(type.ToString());
 			tileTypeDropdownOptions.Add(optionData);
 		}

@@ -129,6 +129,6 @@ public class SaveFileView : MonoBehaviour
 
 	private string SplitCamelCase(string input)
 	{
-		return System.Text.RegularExpressions.Regex.Replace(input, "([A-Z])", " $1", RegexOptions.Compiled).Trim();
+		return Regex.Replace(input, "([A-Z])", " $1", RegexOptions.Compiled).Trim();
 	}
 }

@@ -115,7 +115,7 @@ public class StageCharacter : MonoBehaviour
         {
             // Asynchronous; SetExpression only records the expression until SpriteAtlasLoaded
             // applies it.
-            asynchOperationHandle = Addressables.LoadAssetAsync<SpriteAtlas>("portraits/" + this.characterName);
+            asynchOperationHandle = Addressables.LoadAssetAsync<SpriteAtlas>(assetKey);
             asynchOperationHandle.Completed += SpriteAtlasLoaded;
         }
     }

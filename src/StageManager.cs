@@ -346,30 +346,29 @@ public class StageManager : MonoBehaviour {
     }
 
     public void FadeToWhite(float duration, Action onComplete = null) {
-        FadeToColor(overlayWhite, new Color(1, 1, 1, 1), duration, onComplete);
+        FadeToColor(overlayWhite, Color.white, duration, onComplete);
     }
     public void FadeFromWhite(float duration, Action onComplete = null) {
         FadeFromColor(overlayWhite, duration, onComplete);
     }
     
     public void FadeToBlack(float duration, Action onComplete = null) {
-        FadeToColor(overlayBlack, new Color(0, 0, 0, 1), duration, onComplete);
+        FadeToColor(overlayBlack, Color.black, duration, onComplete);
     }
     public void FadeFromBlack(float duration, Action onComplete = null) {
         FadeFromColor(overlayBlack, duration, onComplete);
     }
     public void FadeFromBlackOnly(float duration, Action onComplete = null) {
-        var overlay = overlayBlack;
-        overlay.gameObject.SetActive(true);
+        overlayBlack.gameObject.SetActive(true);
         IsAnimatingFade = true;
         // This only removes the overlay. Unlike FadeFromColor, it leaves dialog, click input and
         // the HUD as they are.
-        overlay.DOFade(0f, duration)
+        overlayBlack.DOFade(0f, duration)
             .SetEase(Ease.Linear)
             .From(1)
             .OnComplete(() => {
                 IsAnimatingFade = false;
-                overlay.gameObject.SetActive(false);
+                overlayBlack.gameObject.SetActive(false);
                 onComplete?.Invoke();
             });
     }

@@ -94,8 +94,7 @@ public class StageShowComic : StageShowImage {
     protected override void CloseView() {
         _canvasGroup.DOKill();
         // Every slot is reset, since after a wrap currIndex no longer tells which slots were used.
-        for (int i = 0, count = images.Length; i < count; i++) {
-            Image img = images[i];
+        foreach (Image img in images) {
             if (img != null) {
                 img.sprite = null;
                 img.color = new Color(1, 1, 1, 0);

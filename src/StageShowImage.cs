@@ -115,7 +115,7 @@ public class StageShowImage : MonoBehaviour {
         AssetKey = "";
         // The handle is released unconditionally, unlike the comic's CloseView, which checks
         // IsValid first.
-        Addressables.Release((_asyncOperationHandle));
+        Addressables.Release(_asyncOperationHandle);
         
         gameObject.SetActive(false);
     }

@@ -328,8 +328,7 @@ public class StoryManager : MonoBehaviour
             // speaker.
             if (SanitizeString(splitTag[0]) == "animatein")
             {
-                string param = "", character = currentSpeaker;
-                StageManager.Instance.AnimateCharacterIn(character, param);
+                StageManager.Instance.AnimateCharacterIn(currentSpeaker, "");
                 parsedTag = true;
             }
             else if (SanitizeString(splitTag[0]) == "bringfront")

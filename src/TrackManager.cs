@@ -704,10 +704,8 @@ public class TrackManager : MonoBehaviour
             ringsToWin = 15 
         };
         
-        int[,] testTileLayout = levelDataCollect;
-
         int[,] testProjectileLayout = new int[levelDataCollect.GetLength(0), levelDataCollect.GetLength(1)];
-        testLevel.SetLevelData(testTileLayout, testProjectileLayout);
+        testLevel.SetLevelData(levelDataCollect, testProjectileLayout);
         return testLevel;
     }
 
