@@ -54,8 +54,8 @@ public class NameEntryScreen : MonoBehaviour
     {
         // The lambdas discard the string argument, and both handlers read the field's current text
         // instead.
-        _inputField.onSubmit.AddListener((a) => OnNameSubmit());
-        _inputField.onValueChanged.AddListener((a) => OnInputUpdate());
+        _inputField.onSubmit.AddListener(_ => OnNameSubmit());
+        _inputField.onValueChanged.AddListener(_ => OnInputUpdate());
         _submitBtn.onClick.AddListener(() => OnNameSubmit());
     }
 

@@ -59,35 +59,35 @@ public class RunnerLevelEditor : MonoBehaviour
 		_levelData = new RunnerLevelData();
 		levelRootStartPos = levelTileRoot.localPosition;
 
-		levelName.onValueChanged.AddListener((arg0 =>
+		levelName.onValueChanged.AddListener(text =>
 		{
-			_levelData.name = arg0;
+			_levelData.name = text;
 			ValidateSaveable();
-		}));
+		});
 
-		speed.onValueChanged.AddListener((arg0 =>
+		speed.onValueChanged.AddListener(text =>
 		{
 			// Invariant culture keeps "1.5" parsing the same on every locale; unparsable text
 			// leaves the previous speed in place.
-			if (float.TryParse(arg0, NumberStyles.Float, CultureInfo.InvariantCulture, out float speed))
+			if (float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out float speed))
 			{
 				_levelData.speed = speed;
 			}
 			ValidateSaveable();
-		}));
+		});
 
-		ringsToWin.onValueChanged.AddListener((arg0 =>
+		ringsToWin.onValueChanged.AddListener(text =>
 		{
 			// NumberStyles.Float with int.TryParse still rejects fractional text such as "2.5", so
 			// only whole numbers change the value.
-			if (int.TryParse(arg0, NumberStyles.Float, CultureInfo.InvariantCulture, out int rings))
+			if (int.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out int rings))
 			{
 				_levelData.ringsToWin = rings;
 			}
 			ValidateSaveable();
-		}));
+		});
 
-		editMode.onValueChanged.AddListener((t => OnEditModeToggled(editMode)));
+		editMode.onValueChanged.AddListener(t => OnEditModeToggled(editMode));
 
 		var tileTypeDropdownOptions = new List<TMP_Dropdown.OptionData>();
 		foreach (TileType type in Enum.GetValues(typeof(TileType)))

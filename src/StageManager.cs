@@ -493,11 +493,11 @@ public class StageManager : MonoBehaviour {
         }
         state.StageShowImagesActive = activeCloseups.ToArray();
 
-        var tempCharacters = new List<StageCharacter.State>();
+        var characterStates = new List<StageCharacter.State>();
         foreach (var kv in charactersOnStage) {
-            tempCharacters.Add(kv.Value.GetState());
+            characterStates.Add(kv.Value.GetState());
         }
-        state.StageCharacters = tempCharacters.ToArray();
+        state.StageCharacters = characterStates.ToArray();
 
         state.isSepia = overlaySepia.gameObject.activeSelf;
         state.hasBlackOverlay = overlayBlack.gameObject.activeSelf;
